@@ -44,28 +44,28 @@ namespace RelaxMeDude.Droid
         int ss;
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            ActionView Actionview = (ActionView)intent.GetIntExtra("PLAYER_FLAGS", (int)ActionView.Resume);
-            ActionType Actiontype = (ActionType)intent.GetIntExtra("ACTION_TYPE", (int)ActionType.Play);
+            ActionView Actionview = (ActionView)intent.GetIntExtra("PLAYER_FLAGS", (int)ActionView.PlayFlage);
+            ActionType Actiontype = (ActionType)intent.GetIntExtra("ACTION_TYPE", (int)ActionType.NotificationOpening);
             string uri = intent.GetStringExtra("PLAYER_URI");
             // MusicAction never puts PLAYER_SEEKTO_MS, so intents built there leave t at the
-            // integer value of ActionView.Resume; a SeekTo target has to be supplied by whoever
+            // integer value of ActionView.PlayFlage; a SeekToFlage target has to be supplied by whoever
             // builds the intent.
-            int t = intent.GetIntExtra("PLAYER_SEEKTO_MS", (int)ActionView.Resume);
-            ViewType view = (ViewType)intent.GetIntExtra("VIEW_TYPE", (int)ViewType.Music);
-           ActionSource Actionsource = (ActionSource)intent.GetIntExtra("ACTION_SOURCE", (int)ActionSource.Page);
+            int t = intent.GetIntExtra("PLAYER_SEEKTO_MS", (int)ActionView.PlayFlage);
+            ViewType view = (ViewType)intent.GetIntExtra("VIEW_TYPE", (int)ViewType.HomeScreen);
+           ActionSource Actionsource = (ActionSource)intent.GetIntExtra("ACTION_SOURCE", (int)ActionSource.UI);
             ss =(int) view;
 
             if (Actionsource == ActionSource.Notification)
             {
                 switch (Actiontype)
                 {
-                    case ActionType.Pause:
+                    case ActionType.NotificationClosing:
                         {
                             
                             // StopForeground runs only when the page last had control, so a second
                             // pause from the notification does not try to leave the foreground
                             // again.
-                            if (App.currentStatus.MactionSource == ActionSource.Page)
+                            if (App.currentStatus.MactionSource == ActionSource.UI)
                             {
                                 StopForeground(true);
                             }
@@ -73,16 +73,16 @@ namespace RelaxMeDude.Droid
 
                         }
                         break;
-                    case ActionType.Play:
+                    case ActionType.NotificationOpening:
                         {
                             // startId serves as the notification id; it is at least 1, and
                             // StartForeground does not accept an id of zero.
-                            StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.Pause));
+                            StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PauseFlage));
 
-                            App.currentStatus.MactionSource = ActionSource.Page;
+                            App.currentStatus.MactionSource = ActionSource.UI;
                         }
                         break;
-                    case ActionType.CustumAction:
+                    case ActionType.NotificationOnGoing:
                         {
                             try
                             {
@@ -105,14 +105,14 @@ namespace RelaxMeDude.Droid
                 {
 
 
-                    case ActionType.Update:
+                    case ActionType.ClosingApp:
                         {
                             // The notification offers the opposite of the requested action: a page
-                            // pause shows a Resume button, anything else shows Pause.
-                            if (Actionview == ActionView.Pause)
-                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.Resume));
+                            // PauseFlage shows a PlayFlage button, anything else shows PauseFlage.
+                            if (Actionview == ActionView.PauseFlage)
+                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PlayFlage));
                             else
-                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.Pause));
+                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PauseFlage));
 
 
                             MyPlaer(Actionview, uri, t, Actionsource, view);
@@ -120,7 +120,7 @@ namespace RelaxMeDude.Droid
                         }
 
                         break;
-                    case ActionType.Stop:
+                    case ActionType.UIOnGoing:
                         {
 
                             StopForeground(true);
@@ -128,7 +128,7 @@ namespace RelaxMeDude.Droid
 
                             break;
                         }
-                    case ActionType.UpadteAction:
+                    case ActionType.OpeningApp:
                         {
                             break;
                         }
@@ -144,14 +144,14 @@ namespace RelaxMeDude.Droid
         public void MyPlaer(ActionView actionView, string uri, int tt,ActionSource Actionsource,ViewType viewType)
         {
             // Only music loops; every other view type plays its asset once and stops.
-            bool islooping = viewType == ViewType.Music ? true : false;
+            bool islooping = viewType == ViewType.HomeScreen ? true : false;
 
             switch (actionView)
             {
-                case ActionView.Play:
+                case ActionView.InitFlage:
                     {
-                        // Every other case uses Mplayer, so a Play has to arrive before Resume,
-                        // Pause, Stop, SeekTo, Detroy, Loop or Clicked.
+                        // Every other case uses Mplayer, so an InitFlage has to arrive before PlayFlage,
+                        // PauseFlage, StopFlage, SeekToFlage, CloseFlage, UpdateFlag or UpdateAndPlayFlag.
                         Mplayer = new MediaPlayer();
 
                         Mplayer.Completion += Mplayer_Completion;
@@ -185,30 +185,30 @@ namespace RelaxMeDude.Droid
                         
                         break;
                     }
-                case ActionView.Resume:
+                case ActionView.PlayFlage:
                     {
                         Mplayer.Start();
                     }
                     break;
-                case ActionView.Pause:
+                case ActionView.PauseFlage:
                     {
                         Mplayer.Pause();
                     }
                     break;
-                case ActionView.Stop:
+                case ActionView.StopFlage:
                     {
                         Mplayer.Stop();
                        
                     }
                     break;
-                case ActionView.SeekTo:
+                case ActionView.SeekToFlage:
                     {
                         Mplayer.SeekTo(tt);
                     }
                     break;
-                // After Release the player cannot be reused, so a Play is needed to build a new
+                // After Release the player cannot be reused, so an InitFlage is needed to build a new
                 // one; StopSelf then leads to OnDestroy, which resets the App flags.
-                case ActionView.Detroy:
+                case ActionView.CloseFlage:
                     {
                         Mplayer.Stop();
                         Mplayer.Reset();
@@ -216,9 +216,9 @@ namespace RelaxMeDude.Droid
                         StopSelf();
                     }
                     break;
-                // Loop reloads the asset and prepares it without starting, so the next Resume
+                // UpdateFlag reloads the asset and prepares it without starting, so the next PlayFlage
                 // plays from the beginning.
-                case ActionView.Loop:
+                case ActionView.UpdateFlag:
                     {
                         Mplayer.Stop();
                         Mplayer.Reset();
@@ -229,9 +229,9 @@ namespace RelaxMeDude.Droid
                         Mplayer.Prepare();
                         break;
                     }
-                // Clicked swaps in the given asset and starts it at once, reusing the same player
+                // UpdateAndPlayFlag swaps in the given asset and starts it at once, reusing the same player
                 // instance.
-                case ActionView.Clicked:
+                case ActionView.UpdateAndPlayFlag:
                     {
                         Mplayer.Stop();
                         Mplayer.Reset();
@@ -269,7 +269,7 @@ namespace RelaxMeDude.Droid
         {
             // Marks the status as destroyed so the shared code knows no service is holding the
             // player.
-            App.currentStatus.MactionSource = ActionSource.Destoryed;
+            App.currentStatus.MactionSource = ActionSource.KilledBoth;
             App.IsMinimized = false;
             App.IsPlaying = false;
 

@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using RelaxMeDude.Droid.Resources.BroadcastReceivers;
 using RelaxMeDude2.Enums;
 using RelaxMeDude2.Models;
 using System.Linq;
@@ -26,7 +25,7 @@ namespace RelaxMeDude.Droid.Services
         /// Builds the custom-view status notification. flags is the state sent back with the
         /// play/pause intent, and it also picks which of the two buttons is shown.
         /// </summary>
-        public static Notification MusnicNotification(ActionView flags=ActionView.Play)
+        public static Notification MusnicNotification(ActionView flags=ActionView.InitFlage)
         {
 
 
@@ -34,7 +33,7 @@ namespace RelaxMeDude.Droid.Services
                 = new Intent(Application.Context, typeof(BackgroundSoundService));
             Intent notificationIntentForNext = new Intent(Application.Context, typeof(BackgroundSoundService));
 
-            notificationIntentForNext.PutExtra("PLAYER_FLAGS", (int) ActionView.Next);
+            notificationIntentForNext.PutExtra("PLAYER_FLAGS", (int) ActionView.CloseFlage);
             notificationIntentForNext.PutExtra("ACTION_TYPE", (int) SoundAction.PlayNextOrPrevious);
             notificationIntentForNext.PutExtra("ACTION_SOURCE", (int) ActionSource.Notification);
 
@@ -100,9 +99,9 @@ namespace RelaxMeDude.Droid.Services
                 .SetOngoing(true)
                 .SetVisibility(NotificationCompat.VisibilityPublic);
 
-            // Play shows only player_previous_track and hides play_pause; any other value does the
+            // InitFlage shows only player_previous_track and hides play_pause; any other value does the
             // reverse. Exactly one of the two is visible at a time.
-            if (flags==ActionView.Play)
+            if (flags==ActionView.InitFlage)
             {
                 notificationOptimized.SetViewVisibility(Resource.Id.play_pause, ViewStates.Gone);
                 notificationOptimized.SetViewVisibility(Resource.Id.player_previous_track, ViewStates.Visible);

@@ -6,7 +6,6 @@ using RelaxMeDude;
 using RelaxMeDude2.Data;
 using RelaxMeDude2.Interfaces;
 using RelaxMeDude2.Models;
-using RelaxMeDude2.SFile;
 using RelaxMeDude2.Views;
 using Plugin.InAppBilling.Abstractions;
 using Plugin.InAppBilling;
@@ -14,6 +13,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using ItemType = Plugin.InAppBilling.Abstractions.ItemType;
 
 // ReSharper disable once InconsistentNaming
 namespace RelaxMeDude2.Views

@@ -11,6 +11,7 @@ using RelaxMeDude2.Interfaces;
 using RelaxMeDude2.Models;
 using RelaxMeDude2.Services;
 using Xamarin.Forms;
+using ScrolledEventArgs = CarouselView.FormsPlugin.Abstractions.ScrolledEventArgs;
 
 namespace RelaxMeDude2.Views
 {
@@ -454,6 +455,23 @@ namespace RelaxMeDude2.Views
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             return value;
+        }
+    }
+
+    /// <summary>
+    /// The negation of IsItemPurchased: the placeholder and the purchase button show only for an
+    /// item that is not purchased.
+    /// </summary>
+    class IsItemPurchasedValueConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(bool)value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !(bool)value;
         }
     }
 }

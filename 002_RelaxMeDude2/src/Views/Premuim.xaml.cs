@@ -12,6 +12,7 @@ namespace RelaxMeDude2.Views
 	using Plugin.InAppBilling;
 	using Plugin.InAppBilling.Abstractions;
 	using RelaxMeDude2.Models;
+	using ItemType = Plugin.InAppBilling.Abstractions.ItemType;
 	
 	
 	[Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
