@@ -113,7 +113,8 @@ namespace RelaxMeDude.Droid
                                 StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PlayFlage));
                             else
                                 StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PauseFlage));
-
+                            // The page hands the sound to the notification, as NotificationOpening does.
+                            App.currentStatus.MactionSource = ActionSource.UI;
 
                             MyPlaer(Actionview, uri, t, Actionsource, view);
 

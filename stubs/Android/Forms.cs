@@ -190,9 +190,11 @@ namespace Xamarin.Forms.Platform.Android
             application.SendSleep();
         }
 
-        static void Show(Page page)
+        void Show(Page page)
         {
             EnablePlatform(page);
+            var metrics = Resources.DisplayMetrics;
+            page.Layout(new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density));
             Console.WriteLine("Page appearing: " + (page is NavigationPage nav ? nav.CurrentPage : page).GetType().Name);
             page.SendAppearing();
         }

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using RelaxMeDude;
+using RelaxMeDude2.Configuration;
 using RelaxMeDude2.Data;
 using RelaxMeDude2.Interfaces;
 using RelaxMeDude2.Models;
@@ -368,15 +369,15 @@ namespace RelaxMeDude2.Views
             {
                 await Task.Factory.StartNew(async () =>
                 {
-                    await WasItemPurchased("com.sleep.sound.weekly");
-                    await WasItemPurchased("com.sleep.sound.weekly");
-                    var finished = await WasItemPurchased("com.sleep.sound.weekly");
+                    var finished = await WasItemPurchased(Constants.WEEKLY_SUBSCRIPTION_ID)
+                        || await WasItemPurchased(Constants.MONTHLY_SUBSCRIPTION_ID)
+                        || await WasItemPurchased(Constants.YEARLY_SUBSCRIPTION_ID);
 
                     if (finished)
                     {
                         var mixer = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Xamarin.Forms.Application.Current.Properties["MIXER_DATA"].ToString()));
-                        var stories = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Xamarin.Forms.Application.Current.Properties["MY_STORY"].ToString()));
-                        var sliders = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Xamarin.Forms.Application.Current.Properties["MY_SLIDER_CONTENT"].ToString()));
+                        var stories = new List<ItemModel>(JsonConvert.DeserializeObject<List<ItemModel>>(Xamarin.Forms.Application.Current.Properties["MY_STORY"].ToString()));
+                        var sliders = new List<SliderModel>(JsonConvert.DeserializeObject<List<SliderModel>>(Xamarin.Forms.Application.Current.Properties["MY_SLIDER_CONTENT"].ToString()));
 
                         foreach (var item in mixer)
                         {
@@ -401,8 +402,8 @@ namespace RelaxMeDude2.Views
                     else
                     {
                         var mixer = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Xamarin.Forms.Application.Current.Properties["MIXER_DATA"].ToString()));
-                        var stories = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Xamarin.Forms.Application.Current.Properties["MY_STORY"].ToString()));
-                        var sliders = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Xamarin.Forms.Application.Current.Properties["MY_SLIDER_CONTENT"].ToString()));
+                        var stories = new List<ItemModel>(JsonConvert.DeserializeObject<List<ItemModel>>(Xamarin.Forms.Application.Current.Properties["MY_STORY"].ToString()));
+                        var sliders = new List<SliderModel>(JsonConvert.DeserializeObject<List<SliderModel>>(Xamarin.Forms.Application.Current.Properties["MY_SLIDER_CONTENT"].ToString()));
                         foreach (var item in mixer)
                         {
                             item.IsItemPurchased = false;

@@ -149,7 +149,7 @@ namespace RelaxMeDude2.Views
                 if (IsInited)
                 {
                     // Track file names are built from the index: position 3 plays "relax3.mp3".
-                    service.MusicAction(App.IsPlaying == true ? ActionView.PlayFlage : ActionView.PauseFlage, "relax" + i + ".mp3", 0, ActionType.UIOnGoing, ActionSource.UI, ViewType.HomeScreen);
+                    service.MusicAction(App.IsPlaying == true ? ActionView.UpdateAndPlayFlag : ActionView.UpdateFlag, "relax" + i + ".mp3", 0, ActionType.UIOnGoing, ActionSource.UI, ViewType.HomeScreen);
                 }
                 else
                 {

@@ -257,8 +257,8 @@ namespace RelaxMeDude2.Views
                 {
                     ((image.Parent as Xamarin.Forms.Grid).Children[1] as ImageButton).IsVisible = true;
                     var _player = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
-                    // Playback loads the asset named by SoundUri, not the downloaded file path.
-                    _player.Load(homePage.MyService.GetFileStreamFromAsset(i.SoundUri));
+                    // A downloaded sound plays from its file, a bundled one from the assets.
+                    _player.Load(System.IO.File.Exists(i.SoundUri) ? System.IO.File.OpenRead(i.SoundUri) : homePage.MyService.GetFileStreamFromAsset(i.SoundUri));
                     _player.Loop = true;
                     _player.Play();
                     Mplayers.Add(_player);
@@ -303,6 +303,7 @@ namespace RelaxMeDude2.Views
                 // match each item's Cindex.
                 ImageArray[CurretnDownloadingItem.Cindex].LabelImage = "slock.png";
                 ImageArray[CurretnDownloadingItem.Cindex].Isdownloaded = true;
+                ImageArray[CurretnDownloadingItem.Cindex].SoundUri = DependencyService.Get<IService>().GetPath() + "/" + CurretnDownloadingItem.ImageUri + ".mp3";
                 // State is written back to the app properties so the downloaded flag stays across
                 // restarts.
                 Application.Current.Properties["MIXER_DATA"] = JsonConvert.SerializeObject(ImageArray);

@@ -68,8 +68,8 @@ namespace RelaxMeDude2.Views
 				var purchase = await billing.PurchaseAsync(productId, ItemType.Subscription, payload);
 				if (purchase != null) {
 					var list1 =new List<MixerModel>( JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MIXER_DATA"].ToString()));
-					var list2 =new List<MixerModel>( JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MY_STORY"].ToString()));
-					var list3 =new List<MixerModel>( JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MY_SLIDER_CONTENT"].ToString()));
+					var list2 =new List<ItemModel>( JsonConvert.DeserializeObject<List<ItemModel>>(Application.Current.Properties["MY_STORY"].ToString()));
+					var list3 =new List<SliderModel>( JsonConvert.DeserializeObject<List<SliderModel>>(Application.Current.Properties["MY_SLIDER_CONTENT"].ToString()));
 					foreach(var mixx in list1)
 					{
 						mixx.IsItemPurchased = true;
