@@ -42,14 +42,9 @@ namespace RelaxMeDude.Tests
         public Phone(Action<Dictionary<string, object>> edit = null, int bytesPerSecond = 0)
         {
             Content = Path.Combine(AppContext.BaseDirectory, "content");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = FreePort();
             host = new ContentHost(Content, Port, bytesPerSecond);
             Environment.SetEnvironmentVariable("ANDROID_STANDIN_DIR", Folder);
-            App.IsPlaying = App.IsMinimized = MainPage.IsInited = HomePage.NeedToreloadPage = false;
-            App.currentStatus = null;
             InAppBillingImplementation.GrantedProducts.Clear();
             var properties = new Dictionary<string, object>();
             RelaxMeDude2.Data.SeedData.Fill(properties);
@@ -63,6 +58,25 @@ namespace RelaxMeDude.Tests
             edit?.Invoke(properties);
             Directory.CreateDirectory(Path.GetDirectoryName(StorePath));
             File.WriteAllText(StorePath, JsonConvert.SerializeObject(properties));
+            Restart();
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Starts the app in a new process on the same device.
+        /// </summary>
+        public void Restart()
+        {
+            App.IsPlaying = App.IsMinimized = MainPage.IsInited = HomePage.NeedToreloadPage = false;
+            App.currentStatus = null;
             StandInDevice.Launch<MainActivity>();
             Home = (HomePage)((NavigationPage)Application.Current.MainPage).CurrentPage;
             Assert.True(Run(() => Home.Mstory != null));
