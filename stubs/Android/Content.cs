@@ -152,7 +152,7 @@ namespace Android.Content.Res
     /// </summary>
     public class AssetManager : Java.Lang.Object
     {
-        static string PathOf(string fileName) => Path.Combine(AppContext.BaseDirectory, "Assets", fileName);
+        static string PathOf(string fileName) => Path.Join(AppContext.BaseDirectory, "Assets", fileName);
 
         public Stream Open(string fileName)
         {
