@@ -1,5 +1,3 @@
-using Android.App;
-using RelaxMeDude.Droid;
 using Xunit;
 
 namespace RelaxMeDude.Tests
@@ -9,12 +7,14 @@ namespace RelaxMeDude.Tests
         [Fact]
         public void StartSeedsContentAndLoopsSceneZero()
         {
-            using (var phone = new Phone())
+            using (var phone = new Phone(p => p.Clear()))
             {
                 Assert.True(phone.Run(() => phone.Player?.IsPlaying == true));
                 Assert.Equal("relax0.mp3", phone.Player.DataSource);
                 Assert.True(phone.Player.Looping);
                 Assert.Equal(28, phone.Saved("MIXER_DATA").Count);
+                Assert.Equal("download.png", (string)phone.Saved("MY_STORY")[0]["LockImage"]);
+                Assert.False(phone.SavedFlag("HAS_SUBSCRIPTION"));
             }
         }
     }
