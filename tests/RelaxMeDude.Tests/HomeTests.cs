@@ -53,7 +53,7 @@ namespace RelaxMeDude.Tests
                 Assert.Equal("Download", SceneButton(phone).Text);
                 SceneButton(phone).SendClicked();
                 Assert.True(phone.Run(() => (bool)phone.Saved("MY_SLIDER_CONTENT")[1]["Isdownloaded"]));
-                Assert.Equal(1.0, progress.Progress);
+                Assert.True(phone.Run(() => progress.Progress == 1.0));
                 var docs = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
                 Assert.True(new[] { "relax_1_placeholder.jpg", "relax_1.jpg", "relax1.mp3" }.All(f => File.Exists(Path.Combine(docs, f))));
                 Carousel(phone).Position = 1;

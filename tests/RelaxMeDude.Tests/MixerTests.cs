@@ -64,7 +64,7 @@ namespace RelaxMeDude.Tests
                 var bar = Phone.All<ProgressBar>(mixer).ElementAt(18);
                 Sound(mixer, 18).SendClicked();
                 Assert.True(phone.Run(() => (bool)phone.Saved("MIXER_DATA")[18]["Isdownloaded"]));
-                Assert.Equal(1.0, bar.Progress);
+                Assert.True(phone.Run(() => bar.Progress == 1.0));
                 Assert.True(File.Exists(Path.Combine(Android.App.StandInDevice.Folder("sdcard"), "mix_flute.mp3")));
                 Sound(mixer, 18).SendClicked();
                 Assert.True(Assert.Single(Players(mixer)).IsPlaying);

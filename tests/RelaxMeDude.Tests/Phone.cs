@@ -162,6 +162,13 @@ namespace RelaxMeDude.Tests
         {
             host.Dispose();
             SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 }
