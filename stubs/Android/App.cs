@@ -258,6 +258,14 @@ namespace Android.App
             return System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, name)).FullName;
         }
 
+        /// <summary>
+        /// A folder of the app's private data, data/&lt;package&gt;/name.
+        /// </summary>
+        public static string AppFolder(string name)
+        {
+            return Folder(System.IO.Path.Combine("data", Context.Package, name));
+        }
+
         public static T Service<T>() where T : Service
         {
             return Services.TryGetValue(typeof(T), out var s) ? (T)s : null;
@@ -277,7 +285,7 @@ namespace Android.App
             Activity = activity;
             Application.Context = new Application();
             // The app's private files folder is what .NET calls MyDocuments, as on Xamarin.Android.
-            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Folder("data/" + activity.PackageName + "/files"));
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", AppFolder("files"));
             Looper.MainLooper.Post(() =>
             {
                 activity.Create();

@@ -21,7 +21,10 @@ namespace Android.Content
     {
         public const string NotificationService = "notification";
 
-        public string PackageName => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root.Attribute("package").Value;
+        static readonly Lazy<string> package = new Lazy<string>(() => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root.Attribute("package").Value);
+
+        internal static string Package => package.Value;
+        public string PackageName => Package;
         public AssetManager Assets { get; } = new AssetManager();
         public Resources Resources { get; } = new Resources();
 

@@ -59,7 +59,7 @@ namespace Xamarin.Forms
         /// </summary>
         class PropertyStore : IDeserializer
         {
-            static string FilePath => Path.Combine(StandInDevice.Folder("data/" + Android.App.Application.Context.PackageName), "PropertyStore.json");
+            static string FilePath => Path.Combine(StandInDevice.AppFolder(""), "PropertyStore.json");
 
             public Task<IDictionary<string, object>> DeserializePropertiesAsync()
             {

@@ -56,7 +56,6 @@ namespace RelaxMeDude.Tests
                 }
             }
             edit?.Invoke(properties);
-            Directory.CreateDirectory(Path.GetDirectoryName(StorePath));
             File.WriteAllText(StorePath, JsonConvert.SerializeObject(properties));
             Restart();
         }
@@ -82,7 +81,7 @@ namespace RelaxMeDude.Tests
             Assert.True(Run(() => Home.Mstory != null));
         }
 
-        string StorePath => Path.Combine(Folder, "data", new Android.App.Application().PackageName, "PropertyStore.json");
+        string StorePath => Path.Combine(StandInDevice.AppFolder(""), "PropertyStore.json");
 
         /// <summary>
         /// The content list saved under key, as the app last wrote it to the device.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Plugin.InAppBilling;
@@ -13,6 +14,18 @@ namespace RelaxMeDude.Tests
         static readonly string[] Lists = { "MIXER_DATA", "MY_STORY", "MY_SLIDER_CONTENT" };
 
         static bool AllPurchased(Phone phone, bool purchased) => Lists.All(k => phone.Saved(k).All(i => (bool)i["IsItemPurchased"] == purchased));
+
+        /// <summary>
+        /// A device whose last start saved a subscription with everything unlocked.
+        /// </summary>
+        static void Subscribed(Dictionary<string, object> properties)
+        {
+            properties["HAS_SUBSCRIPTION"] = true;
+            foreach (var k in Lists)
+            {
+                Phone.Edit(properties, k, i => i["IsItemPurchased"] = true);
+            }
+        }
 
         static void Buy(Phone phone, string plan)
         {
@@ -56,11 +69,7 @@ namespace RelaxMeDude.Tests
         {
             using (var phone = new Phone(p =>
             {
-                p["HAS_SUBSCRIPTION"] = true;
-                foreach (var k in Lists)
-                {
-                    Phone.Edit(p, k, i => i["IsItemPurchased"] = true);
-                }
+                Subscribed(p);
                 InAppBillingImplementation.GrantedProducts.Add(Constants.MONTHLY_SUBSCRIPTION_ID);
             }))
             {
@@ -74,14 +83,7 @@ namespace RelaxMeDude.Tests
         [Fact]
         public void SubscriptionRecheckRelocksWhenNoPurchaseIsFound()
         {
-            using (var phone = new Phone(p =>
-            {
-                p["HAS_SUBSCRIPTION"] = true;
-                foreach (var k in Lists)
-                {
-                    Phone.Edit(p, k, i => i["IsItemPurchased"] = true);
-                }
-            }))
+            using (var phone = new Phone(Subscribed))
             {
                 Assert.True(phone.Run(() => !phone.SavedFlag("HAS_SUBSCRIPTION")));
                 Assert.True(AllPurchased(phone, false));
