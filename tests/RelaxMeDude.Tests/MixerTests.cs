@@ -11,11 +11,11 @@ namespace RelaxMeDude.Tests
 {
     public class MixerTests
     {
-        static ImageButton Sound(MyMixer mixer, int i) => Phone.All<Grid>(mixer).ElementAt(i).Children[0] as ImageButton;
+        internal static ImageButton Sound(MyMixer mixer, int i) => Phone.All<Grid>(mixer).ElementAt(i).Children[0] as ImageButton;
 
-        static List<ISimpleAudioPlayer> Players(MyMixer mixer) => (List<ISimpleAudioPlayer>)typeof(MyMixer).GetField("Mplayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mixer);
+        internal static List<ISimpleAudioPlayer> Players(MyMixer mixer) => (List<ISimpleAudioPlayer>)typeof(MyMixer).GetField("Mplayers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mixer);
 
-        static MyMixer Open(Phone phone)
+        internal static MyMixer Open(Phone phone)
         {
             phone.Tab("2");
             var mixer = Assert.IsType<MyMixer>(phone.Home.MainContainer.Children[0]);

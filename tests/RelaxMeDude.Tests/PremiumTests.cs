@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Android.App;
 using Plugin.InAppBilling;
 using RelaxMeDude2.Configuration;
 using RelaxMeDude2.Views;
@@ -60,6 +61,53 @@ namespace RelaxMeDude.Tests
                 StoriesTests.Button(phone, 3).SendClicked();
                 Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[3]["IsDownloaded"]));
                 StoriesTests.TapTile(phone, 3);
+                Assert.IsType<PlayView>(phone.Home.MainContainer.Children[0]);
+            }
+        }
+
+        static void BuyAndGoBack(Phone phone)
+        {
+            Assert.True(phone.Run(() => phone.Top is Premuim));
+            Buy(phone, "Monthly Premium");
+            Phone.Find<ImageButton>(phone.Top).SendClicked();
+            Assert.True(phone.Run(() => phone.Top == null));
+        }
+
+        [Fact]
+        public void PurchaseFromTheMixerReloadsItOnceAndUnlocksStories()
+        {
+            using (var phone = new Phone(p => InAppBillingImplementation.GrantedProducts.Add(Constants.MONTHLY_SUBSCRIPTION_ID)))
+            {
+                phone.Tab("1");
+                StoriesTests.Button(phone, 2).SendClicked();
+                Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[2]["IsDownloaded"]));
+                var mixer = MixerTests.Open(phone);
+                MixerTests.Sound(mixer, 15).SendClicked();
+                BuyAndGoBack(phone);
+                Assert.Equal(28, Phone.All<Grid>(mixer).Count());
+                MixerTests.Sound(mixer, 15).SendClicked();
+                StandInDevice.Background();
+                StandInDevice.Foreground();
+                phone.Wait(300);
+                Assert.Equal(28, Phone.All<Grid>(mixer).Count());
+                Assert.True(Assert.Single(MixerTests.Players(mixer)).IsPlaying);
+                phone.Tab("1");
+                StoriesTests.TapTile(phone, 2);
+                Assert.IsType<PlayView>(phone.Home.MainContainer.Children[0]);
+            }
+        }
+
+        [Fact]
+        public void PurchaseFromStoriesUnlocksTheStoryOnScreen()
+        {
+            using (var phone = new Phone(p => InAppBillingImplementation.GrantedProducts.Add(Constants.MONTHLY_SUBSCRIPTION_ID)))
+            {
+                phone.Tab("1");
+                StoriesTests.Button(phone, 2).SendClicked();
+                Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[2]["IsDownloaded"]));
+                StoriesTests.TapTile(phone, 2);
+                BuyAndGoBack(phone);
+                StoriesTests.TapTile(phone, 2);
                 Assert.IsType<PlayView>(phone.Home.MainContainer.Children[0]);
             }
         }

@@ -343,7 +343,16 @@ namespace RelaxMeDude2.Views
 
             if (NeedToreloadPage)
             {
+                NeedToreloadPage = false;
                 CurrentPage.OnClose();
+                var storiesOnScreen = CurrentPage == Mstory;
+                Mstory = new MyStories(this);
+                if (storiesOnScreen)
+                {
+                    MainContainer.Children.Add(Mstory);
+                    CurrentPage = Mstory;
+                    MainContainer.Children.RemoveAt(0);
+                }
                 CurrentPage.Onstart();
             }
 

@@ -72,6 +72,9 @@ namespace RelaxMeDude2.Views
 
         public void Onstart()
         {
+            ImageArray = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MIXER_DATA"].ToString()));
+            Children.Clear();
+            stk.Children.Clear();
             InitGrids();
         }
 
