@@ -58,8 +58,7 @@ namespace RelaxMeDude.Tests
                 phone.Restart();
                 Assert.Equal("Desert Stars", (string)phone.Saved("MY_STORY")[3]["Title"]);
                 phone.Tab("1");
-                StoriesTests.Button(phone, 3).SendClicked();
-                Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[3]["IsDownloaded"]));
+                StoriesTests.Download(phone, 3);
                 StoriesTests.TapTile(phone, 3);
                 Assert.IsType<PlayView>(phone.Home.MainContainer.Children[0]);
             }
@@ -79,8 +78,7 @@ namespace RelaxMeDude.Tests
             using (var phone = new Phone(p => InAppBillingImplementation.GrantedProducts.Add(Constants.MONTHLY_SUBSCRIPTION_ID)))
             {
                 phone.Tab("1");
-                StoriesTests.Button(phone, 2).SendClicked();
-                Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[2]["IsDownloaded"]));
+                StoriesTests.Download(phone, 2);
                 var mixer = MixerTests.Open(phone);
                 MixerTests.Sound(mixer, 15).SendClicked();
                 BuyAndGoBack(phone);
@@ -103,8 +101,7 @@ namespace RelaxMeDude.Tests
             using (var phone = new Phone(p => InAppBillingImplementation.GrantedProducts.Add(Constants.MONTHLY_SUBSCRIPTION_ID)))
             {
                 phone.Tab("1");
-                StoriesTests.Button(phone, 2).SendClicked();
-                Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[2]["IsDownloaded"]));
+                StoriesTests.Download(phone, 2);
                 StoriesTests.TapTile(phone, 2);
                 BuyAndGoBack(phone);
                 StoriesTests.TapTile(phone, 2);

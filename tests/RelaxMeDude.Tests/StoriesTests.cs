@@ -19,6 +19,15 @@ namespace RelaxMeDude.Tests
             ((TapGestureRecognizer)tile.GestureRecognizers[0]).SendTapped(tile);
         }
 
+        /// <summary>
+        /// Downloads story i and waits until the app has saved it as downloaded.
+        /// </summary>
+        public static void Download(Phone phone, int i)
+        {
+            Button(phone, i).SendClicked();
+            Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[i]["IsDownloaded"]));
+        }
+
         [Fact]
         public void StoryDownloadsWithProgressAndLockedOneOpensPremium()
         {
@@ -26,8 +35,7 @@ namespace RelaxMeDude.Tests
             {
                 phone.Tab("1");
                 var bar = Phone.All<ProgressBar>(phone.Home.Mstory).ElementAt(2);
-                Button(phone, 2).SendClicked();
-                Assert.True(phone.Run(() => (bool)phone.Saved("MY_STORY")[2]["IsDownloaded"]));
+                Download(phone, 2);
                 Assert.False(bar.IsVisible);
                 Assert.True(Phone.Shows(Button(phone, 2), "slock.png"));
                 Assert.True(File.Exists((string)phone.Saved("MY_STORY")[2]["Uri"]));

@@ -33,9 +33,6 @@ namespace RelaxMeDude2.Views
         bool IsDownloadBusy = false;
         public MyMixer(HomePage home)
         {
-            // Mixer state is read from the "MIXER_DATA" app property, which must hold at least 28
-            // entries because InitGrids reads one per button.
-            ImageArray = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MIXER_DATA"].ToString()));
             homePage = home;
             stk = new StackLayout
             {
@@ -72,6 +69,8 @@ namespace RelaxMeDude2.Views
 
         public void Onstart()
         {
+            // Mixer state is read from the "MIXER_DATA" app property, which must hold at least 28
+            // entries because InitGrids reads one per button.
             ImageArray = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MIXER_DATA"].ToString()));
             Children.Clear();
             stk.Children.Clear();
