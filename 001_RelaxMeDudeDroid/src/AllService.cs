@@ -44,12 +44,17 @@ namespace RelaxMeDude.Droid
         int ss;
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
+            // A sticky service that the system recreates gets a null intent: there is no command
+            // to run, and it waits for the next one.
+            if (intent == null)
+            {
+                return StartCommandResult.Sticky;
+            }
             ActionView Actionview = (ActionView)intent.GetIntExtra("PLAYER_FLAGS", (int)ActionView.PlayFlage);
             ActionType Actiontype = (ActionType)intent.GetIntExtra("ACTION_TYPE", (int)ActionType.NotificationOpening);
             string uri = intent.GetStringExtra("PLAYER_URI");
-            // MusicAction never puts PLAYER_SEEKTO_MS, so intents built there leave t at the
-            // integer value of ActionView.PlayFlage; a SeekToFlage target has to be supplied by whoever
-            // builds the intent.
+            // MusicAction puts its t as PLAYER_SEEKTO_MS; intents without it, such as the
+            // notification's, leave t at the integer value of ActionView.PlayFlage.
             int t = intent.GetIntExtra("PLAYER_SEEKTO_MS", (int)ActionView.PlayFlage);
             ViewType view = (ViewType)intent.GetIntExtra("VIEW_TYPE", (int)ViewType.HomeScreen);
            ActionSource Actionsource = (ActionSource)intent.GetIntExtra("ACTION_SOURCE", (int)ActionSource.UI);
@@ -92,7 +97,7 @@ namespace RelaxMeDude.Droid
                             }
                             catch (Exception er)
                             {
-
+                                Console.WriteLine(er);
                             }
                         }
                         break;
@@ -239,6 +244,7 @@ namespace RelaxMeDude.Droid
                         var afd2 = Assets.OpenFd(uri);
                         Mplayer.SetDataSource(afd2.FileDescriptor, afd2.StartOffset, afd2.Length);
                         Mplayer.Looping =islooping;
+                        afd2.Close();
                         Mplayer.Prepare();
                         Mplayer.Start();
                         break;
@@ -320,9 +326,9 @@ namespace RelaxMeDude.Droid
             while (cur.MoveToNext())
             {
               
-                // The tone title becomes the key, so two tones with the same title give two
-                // entries with equal keys.
-                a.Add(new KeyValuePair<string, object>(cur.GetString(cur.GetColumnIndex(Android.Provider.MediaStore.MediaColumns.Title)), cur.NotificationUri));
+                // The tone title becomes the key and the tone's own uri the value, so two tones
+                // with the same title give two entries with equal keys.
+                a.Add(new KeyValuePair<string, object>(cur.GetString(cur.GetColumnIndex(Android.Provider.MediaStore.MediaColumns.Title)), ringtone.GetRingtoneUri(cur.Position)));
                 
             }
             return a;
@@ -337,6 +343,7 @@ namespace RelaxMeDude.Droid
             intent.PutExtra("PLAYER_FLAGS", (int)Action);
             intent.PutExtra("ACTION_TYPE", (int)Actiontype);
             intent.PutExtra("PLAYER_URI", uri);
+            intent.PutExtra("PLAYER_SEEKTO_MS", t);
             intent.PutExtra("ACTION_SOURCE", (int)source);
             intent.PutExtra("VIEW_TYPE", (int)viewType);
             // Each call delivers a new intent with a new startId to OnStartCommand; the service is

@@ -159,6 +159,7 @@ namespace Android.App
     {
         public string ChannelId { get; internal set; }
         public Android.Widget.RemoteViews ContentView { get; internal set; }
+        public PendingIntent ContentIntent { get; internal set; }
     }
 
     /// <summary>
@@ -304,6 +305,23 @@ namespace Android.App
         public static void Foreground()
         {
             Looper.MainLooper.Post(() => Activity.Resume());
+            Looper.MainLooper.RunFor(300);
+        }
+
+        /// <summary>
+        /// The system kills the app's process for memory and recreates the sticky service T: a
+        /// new instance is created and started with a null intent.
+        /// </summary>
+        public static void KillAndRecreate<T>() where T : Service, new()
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                var service = new T();
+                Services[typeof(T)] = service;
+                Console.WriteLine("Service recreated: " + typeof(T).Name);
+                service.OnCreate();
+                service.OnStartCommand(null, 0, ++StartId);
+            });
             Looper.MainLooper.RunFor(300);
         }
 

@@ -59,7 +59,8 @@ namespace Android.Content
         }
 
         /// <summary>
-        /// A chooser says what it shares; it is kept in StandInDevice.Shared.
+        /// A chooser says what it shares; it is kept in StandInDevice.Shared. The app's running
+        /// activity comes back to the front; any other class opens nothing.
         /// </summary>
         public void StartActivity(Intent intent)
         {
@@ -68,6 +69,14 @@ namespace Android.Content
                 var text = intent.Target.GetStringExtra(Intent.ExtraText);
                 Console.WriteLine("Share chooser: " + text);
                 StandInDevice.Shared.Add(text);
+            }
+            else if (intent.Component == StandInDevice.Activity.GetType())
+            {
+                Android.OS.Looper.MainLooper.Post(() => StandInDevice.Activity.Resume());
+            }
+            else
+            {
+                Console.WriteLine("No activity to start: " + intent.Component?.Name);
             }
         }
     }

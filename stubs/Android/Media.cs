@@ -155,6 +155,7 @@ namespace Android.Media
     public class RingtoneManager : Java.Lang.Object
     {
         RingtoneType type = RingtoneType.Ringtone;
+        FileCursor cursor;
 
         public RingtoneManager(Context context)
         {
@@ -170,26 +171,34 @@ namespace Android.Media
             get
             {
                 var folder = Android.App.StandInDevice.Folder(type == RingtoneType.Alarm ? "alarms" : type == RingtoneType.Notification ? "notifications" : "ringtones");
-                return new FileCursor(folder, Directory.GetFiles(folder).OrderBy(f => f).ToArray());
+                return cursor = new FileCursor(folder, Directory.GetFiles(folder).OrderBy(f => f).ToArray());
             }
+        }
+
+        /// <summary>
+        /// The uri of the tone at a position of the last cursor.
+        /// </summary>
+        public string GetRingtoneUri(int position)
+        {
+            return new Uri(cursor.Files[position]).AbsoluteUri;
         }
 
         class FileCursor : ICursor
         {
-            readonly string[] files;
-            int row = -1;
+            internal readonly string[] Files;
 
             public FileCursor(string folder, string[] files)
             {
-                this.files = files;
+                Files = files;
                 NotificationUri = new Uri(folder).AbsoluteUri;
             }
 
             public string NotificationUri { get; }
+            public int Position { get; private set; } = -1;
 
             public bool MoveToNext()
             {
-                return ++row < files.Length;
+                return ++Position < Files.Length;
             }
 
             public int GetColumnIndex(string columnName)
@@ -199,7 +208,7 @@ namespace Android.Media
 
             public string GetString(int columnIndex)
             {
-                return columnIndex == 0 ? Path.GetFileNameWithoutExtension(files[row]) : null;
+                return columnIndex == 0 ? Path.GetFileNameWithoutExtension(Files[Position]) : null;
             }
         }
     }
@@ -210,6 +219,7 @@ namespace Android.Database
     public interface ICursor
     {
         string NotificationUri { get; }
+        int Position { get; }
         bool MoveToNext();
         int GetColumnIndex(string columnName);
         string GetString(int columnIndex);

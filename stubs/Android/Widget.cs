@@ -83,6 +83,7 @@ namespace Android.Support.V4.App
     {
         public const int PriorityDefault = 0;
         public const int VisibilityPublic = 1;
+        public const int BadgeIconSmall = 1;
 
         public class Builder : Java.Lang.Object
         {
@@ -94,7 +95,6 @@ namespace Android.Support.V4.App
             }
 
             public Builder SetSmallIcon(int icon) => this;
-            public Builder SetContentIntent(PendingIntent intent) => this;
             public Builder SetPriority(int pri) => this;
             public Builder SetShowWhen(bool show) => this;
             public Builder SetAutoCancel(bool autoCancel) => this;
@@ -102,6 +102,12 @@ namespace Android.Support.V4.App
             public Builder SetBadgeIconType(int icon) => this;
             public Builder SetOngoing(bool ongoing) => this;
             public Builder SetVisibility(int visibility) => this;
+
+            public Builder SetContentIntent(PendingIntent intent)
+            {
+                notification.ContentIntent = intent;
+                return this;
+            }
 
             public Builder SetChannelId(string channelId)
             {

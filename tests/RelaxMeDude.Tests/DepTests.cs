@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Android.App;
 using RelaxMeDude2.Interfaces;
+using RelaxMeDude2.Models;
 using Xamarin.Forms;
 using Xunit;
 
@@ -22,7 +23,12 @@ namespace RelaxMeDude.Tests
                 }
                 File.WriteAllText(Path.Combine(StandInDevice.Folder("alarms"), "Morning.ogg"), "");
                 File.WriteAllText(Path.Combine(StandInDevice.Folder("alarms"), "Chime.ogg"), "");
-                Assert.Equal(new[] { "Chime", "Morning" }, dep.GetRingTunes().Select(t => t.Key));
+                var tunes = dep.GetRingTunes();
+                Assert.Equal(new[] { "Chime", "Morning" }, tunes.Select(t => t.Key));
+                Assert.Equal(new[] { "Chime.ogg", "Morning.ogg" }, tunes.Select(t => Path.GetFileName((string)t.Value)));
+                Assert.True(phone.Run(() => phone.Player?.IsPlaying == true));
+                dep.MusicAction(ActionView.SeekToFlage, "", 5000, ActionType.UIOnGoing, ActionSource.UI, ViewType.HomeScreen);
+                Assert.True(phone.Run(() => phone.Player.CurrentPosition == 5000));
                 dep.ShareText("hello");
                 Assert.Equal("hello", StandInDevice.Shared.Single());
             }

@@ -23,11 +23,15 @@ namespace RelaxMeDude.Tests
                 Assert.True(phone.Player.IsPlaying);
                 views.Press(Resource.Id.play_pause);
                 Assert.True(phone.Run(() => phone.Player.State == MediaPlayerState.Paused));
+                StandInDevice.Notifications.Posted.Values.Single().ContentIntent.Send();
+                Assert.True(phone.Run(() => !App.IsMinimized));
                 views.Press(Resource.Id.player_next_track);
                 Assert.True(phone.Run(() => StandInDevice.Notifications.Posted.Count == 0));
                 Assert.Equal(ActionSource.Notification, App.currentStatus.MactionSource);
                 StandInDevice.Foreground();
                 Assert.Equal(MediaPlayerState.Paused, phone.Player.State);
+                StandInDevice.KillAndRecreate<BackgroundSoundService>();
+                Assert.NotNull(StandInDevice.Service<BackgroundSoundService>());
             }
         }
 

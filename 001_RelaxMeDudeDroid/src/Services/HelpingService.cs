@@ -81,7 +81,7 @@ namespace RelaxMeDude.Droid.Services
                 mNotificationManager.CreateNotificationChannel(notificationChannel);
             }
 
-            var intent = new Intent(Android.App.Application.Context, typeof(BackgroundSoundService));
+            var intent = new Intent(Android.App.Application.Context, typeof(MainActivity));
             intent.SetFlags(ActivityFlags.NewTask);
 
             // The channel id "c1" must match the channel created above, or on API 26+ the
@@ -95,7 +95,7 @@ namespace RelaxMeDude.Droid.Services
                 .SetShowWhen(false)
                 .SetAutoCancel(false)
                 .SetLights(Color.Tomato.ToArgb(), 5000, 5000)
-                .SetBadgeIconType(Resource.Drawable.Square_icon)
+                .SetBadgeIconType(NotificationCompat.BadgeIconSmall)
                 .SetOngoing(true)
                 .SetVisibility(NotificationCompat.VisibilityPublic);
 
