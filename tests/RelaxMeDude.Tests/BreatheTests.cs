@@ -16,6 +16,8 @@ namespace RelaxMeDude.Tests
                 var text = Phone.Find<Label>(breathe, l => l.Text.StartsWith("Breathe "));
                 var dot = Phone.Find<Image>(breathe, i => (i.Source as FileImageSource)?.File == "bdot.png");
                 var button = Phone.Find<ImageButton>(breathe);
+                var offMainThread = false;
+                dot.PropertyChanged += (s, e) => offMainThread |= Device.IsInvokeRequired;
                 Assert.True(phone.Run(() => text.Text == "Breathe Hold", 15000));
                 Assert.True(phone.Run(() => text.Text == "Breathe Out", 15000));
                 button.SendClicked();
@@ -26,6 +28,7 @@ namespace RelaxMeDude.Tests
                 Assert.Equal(stopped, dot.Rotation);
                 button.SendClicked();
                 Assert.True(phone.Run(() => Phone.Shows(button, "pause.png") && dot.Rotation != stopped));
+                Assert.False(offMainThread);
                 phone.Tab("0");
             }
         }

@@ -58,8 +58,26 @@ namespace RelaxMeDude.Tests
                 Assert.True(new[] { "relax_1_placeholder.jpg", "relax_1.jpg", "relax1.mp3" }.All(f => File.Exists(Path.Combine(docs, f))));
                 Carousel(phone).Position = 1;
                 Assert.Equal("Buy", SceneButton(phone).Text);
+                Assert.Single(Phone.All<CarouselViewControl>(Main(phone)));
                 SceneButton(phone).SendClicked();
                 Assert.True(phone.Run(() => phone.Top is Premuim));
+            }
+        }
+
+        [Fact]
+        public void SceneDownloadGoesOnAfterLeavingHome()
+        {
+            using (var phone = new Phone(bytesPerSecond: 1000))
+            {
+                Carousel(phone).Position = 1;
+                SceneButton(phone).SendClicked();
+                phone.Tab("1");
+                Assert.True(phone.Run(() => (bool)phone.Saved("MY_SLIDER_CONTENT")[1]["Isdownloaded"]));
+                phone.Wait(300);
+                Assert.Equal(Android.Media.MediaPlayerState.Paused, phone.Player.State);
+                phone.Tab("0");
+                Carousel(phone).Position = 1;
+                Assert.Equal("Buy", SceneButton(phone).Text);
             }
         }
 

@@ -40,6 +40,11 @@ namespace RelaxMeDude.Tests
                 buttons[4].SendClicked();
                 Assert.False(player.IsPlaying);
                 Assert.True(Phone.Shows(buttons[4], "play.png"));
+                var paused = player.CurrentPosition;
+                buttons[5].SendClicked();
+                Assert.Equal(paused + 15, player.CurrentPosition, 3);
+                buttons[3].SendClicked();
+                Assert.Equal(paused, player.CurrentPosition, 3);
                 buttons[4].SendClicked();
                 Assert.True(player.IsPlaying);
                 buttons[6].SendClicked();
@@ -48,8 +53,13 @@ namespace RelaxMeDude.Tests
                 Assert.Equal("00:40", labels[2].Text);
                 buttons[1].SendClicked();
                 Assert.Contains(Android.App.StandInDevice.Shared, t => t.Contains("#Insomnia"));
+                buttons[4].SendClicked();
                 buttons[0].SendClicked();
                 Assert.IsType<MyStories>(phone.Home.MainContainer.Children[0]);
+                phone.Wait(100);
+                labels[1].Text = "";
+                phone.Wait(1000);
+                Assert.Equal("", labels[1].Text);
             }
         }
     }

@@ -47,7 +47,7 @@ namespace RelaxMeDude.Tests
         [Fact]
         public void QueuedAndRunningDownloadsCancel()
         {
-            using (var phone = new Phone(bytesPerSecond: 100))
+            using (var phone = new Phone(bytesPerSecond: 20000))
             {
                 phone.Tab("1");
                 Button(phone, 0).SendClicked();
@@ -61,6 +61,7 @@ namespace RelaxMeDude.Tests
                 Assert.True(phone.Run(() => Phone.Shows(Button(phone, 0), "download.png")));
                 phone.Wait(500);
                 Assert.True(Phone.Shows(Button(phone, 1), "download.png"));
+                Download(phone, 1);
                 Assert.False((bool)phone.Saved("MY_STORY")[0]["IsDownloaded"]);
             }
         }

@@ -18,15 +18,15 @@ namespace RelaxMeDude2.Services
         }
 
         /// <summary>
-        /// Before the first download starts, webClient is null, so this call would throw.
+        /// Before the first download starts, webClient is null, so this call does nothing.
         /// </summary>
         internal void CancelDownload()
         {
-            this.webClient.CancelAsync();
+            this.webClient?.CancelAsync();
         }
         /// <summary>
         /// Async void, so callers cannot await the result or observe failures beyond the caught
-        /// WebException.
+        /// WebException and cancellation.
         /// </summary>
         internal async void DownloadFileFromURLToPath(string url, string path)
         {
@@ -54,6 +54,11 @@ namespace RelaxMeDude2.Services
                 }
             }
             catch (WebException e)
+            {
+            }
+            // A cancelled download that did not fail ends the task as cancelled; completion has
+            // reported it already.
+            catch (OperationCanceledException)
             {
             }
         }

@@ -17,6 +17,10 @@ namespace RelaxMeDude2.Views
         private Image bnode;
         private static bool ConRotation;
         private static bool ConRotation1;
+        /// <summary>
+        /// Counts the loops started; a loop ends when a newer one starts.
+        /// </summary>
+        private static int Loops;
         private Label Mtext;
         private ImageButton Bbutton;
         private Grid Mgrid;
@@ -92,11 +96,14 @@ namespace RelaxMeDude2.Views
         private async Task SlideStart()
         {
             ConRotation1 = ConRotation = true;
+            var loop = ++Loops;
             await Task.Factory.StartNew(async () =>
             {
-                while (ConRotation)
+                while (ConRotation && loop == Loops)
                 {
-                    bnode.Rotation = deg;
+                    // Views are changed on the main thread, as the label is below.
+                    var rotation = deg;
+                    Device.BeginInvokeOnMainThread(() => bnode.Rotation = rotation);
                     // The step of 0.5 is exact in binary, so the == tests on 140, 220 and 360 are
                     // always hit. A full turn is 720 ticks, about 14.4 s at 20 ms each.
                     deg += 0.5;
@@ -112,7 +119,8 @@ namespace RelaxMeDude2.Views
                     {
                         scal += 0.0008;
                     }
-                    Mgrid.Scale = scal;
+                    var scale = scal;
+                    Device.BeginInvokeOnMainThread(() => Mgrid.Scale = scale);
                     if (deg == 360)
                     {
                         deg = 0;

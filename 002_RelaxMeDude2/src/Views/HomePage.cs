@@ -254,6 +254,7 @@ namespace RelaxMeDude2.Views
                     break;
 
                 case "1":
+                    Mstory = Mstory ?? new MyStories(this);
                     MainContainer.Children.Add(Mstory);
                     CurrentPage = Mstory;
 
@@ -366,7 +367,7 @@ namespace RelaxMeDude2.Views
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         MenuContainer.Content = new Menu(this);
-                        Mstory = new MyStories(this);
+                        Mstory = Mstory ?? new MyStories(this);
                     });
 
                 });

@@ -345,8 +345,9 @@ namespace RelaxMeDude2.Views
 
             Cvv.PositionSelected -= Cvv_PositionSelected;
             Cvv.Scrolled -= Cvv_Scrolled;
-            // Clears the shared model list, so MsliderModel is empty until M_start_taskview reads
-            // it again.
+            // Clears the carousel's list; MsliderModel keeps a copy of it for a download that is
+            // still running, until M_start_taskview reads it again.
+            MsliderModel = new List<SliderModel>(MsliderModel);
             Cvv.ItemsSource.GetList().Clear();
             Cvv = null;
             // Sound keeps playing only when the app is minimized while playing; every other close
@@ -424,9 +425,15 @@ namespace RelaxMeDude2.Views
                         Application.Current.Properties["MY_SLIDER_CONTENT"] = Newtonsoft.Json.JsonConvert.SerializeObject(MsliderModel);
                         await Application.Current.SavePropertiesAsync();
                         CitemIndex = -1;
-                        // Builds and adds a new carousel without removing the old one, and
-                        // re-reads the saved JSON.
-                        await M_start_taskview();
+                        // An open page swaps its carousel for one built from the saved JSON; a
+                        // closed page builds it when it starts again.
+                        if (Cvv != null)
+                        {
+                            Cvv.PositionSelected -= Cvv_PositionSelected;
+                            Cvv.Scrolled -= Cvv_Scrolled;
+                            Mcontent.Children.Remove(Cvv);
+                            await M_start_taskview();
+                        }
                     });
                 }
             }

@@ -180,7 +180,7 @@ namespace RelaxMeDude2.Views
                 else
                 {
                     IsDownloadCancel = true;
-                    MyDownloader.CancelDownload();
+                    MyDownloader?.CancelDownload();
                 }
             }
             else
@@ -253,8 +253,8 @@ namespace RelaxMeDude2.Views
 
         public void File_Download_Completed(AsyncCompletedEventArgs e)
         {
-            // A cancelled download arrives here as an error, so any error counts as cancelled.
-            IsDownloadCancel = e.Error != null;
+            // A cancel tap, an error or a download that ended cancelled all count as cancelled.
+            IsDownloadCancel |= e.Error != null || e.Cancelled;
             if (!IsDownloadCancel)
             {
                 // A missing output file is treated like a cancel, so the item is not marked

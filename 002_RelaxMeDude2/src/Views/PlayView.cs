@@ -65,7 +65,8 @@ namespace RelaxMeDude2.Views
                             }
 
                             // The player is unusable after this; the view is dropped right after,
-                            // so no handler should touch Mplayer again.
+                            // so the slider loop ends first and no handler touches Mplayer again.
+                            StopSlider = false;
                             Mplayer.Dispose();
                             var myStories=new MyStories(homePage);
                             homePage.MainContainer.Children.Add(myStories);
@@ -196,14 +197,15 @@ namespace RelaxMeDude2.Views
                             // While paused the slider loop is not running, so the slider is moved
                             // by hand. The 15-unit jump exceeds the 3-unit threshold in
                             // ProgressBar_ValueChanged, which also seeks; the explicit Seek below
-                            // then seeks again to the same place.
+                            // then seeks to 15 s before the position read first.
+                            var position = Mplayer.CurrentPosition;
                             if (!Mplayer.IsPlaying)
                             {
                                 progressBar.Value -= 15;
                             }
                             // Not clamped: at 10 s this asks for -5 s; what the player does with
                             // that is up to the plugin.
-                            Mplayer.Seek(Mplayer.CurrentPosition-15);
+                            Mplayer.Seek(position-15);
                         }),
                         BackgroundColor = Color.Transparent,
                         HorizontalOptions = LayoutOptions.Center,
@@ -245,13 +247,14 @@ namespace RelaxMeDude2.Views
                     {
                         Command = new Command(() =>
                         {
+                            var position = Mplayer.CurrentPosition;
                             if (!Mplayer.IsPlaying)
                             {
                                 progressBar.Value += 15;
                             }
                             // Not clamped against Duration; skipping near the end asks for a
                             // position past the end.
-                            Mplayer.Seek(Mplayer.CurrentPosition+15);
+                            Mplayer.Seek(position+15);
                         }),
                         BackgroundColor = Color.Transparent,
                         HorizontalOptions = LayoutOptions.Center,
