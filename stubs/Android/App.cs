@@ -248,7 +248,7 @@ namespace Android.App
     public static class StandInDevice
     {
         internal static readonly Dictionary<Type, Service> Services = new Dictionary<Type, Service>();
-        internal static int StartId;
+        static int StartId;
         public static NotificationManager Notifications { get; private set; }
         public static List<string> Shared { get; } = new List<string>();
         public static Activity Activity { get; private set; }
@@ -309,18 +309,31 @@ namespace Android.App
         }
 
         /// <summary>
+        /// Creates the service once (OnCreate) and delivers the intent to OnStartCommand with a
+        /// growing startId.
+        /// </summary>
+        internal static void Start(Type type, Intent intent)
+        {
+            if (!Services.TryGetValue(type, out var running))
+            {
+                running = (Service)Activator.CreateInstance(type);
+                Services[type] = running;
+                Console.WriteLine("Service started: " + type.Name);
+                running.OnCreate();
+            }
+            running.OnStartCommand(intent, 0, ++StartId);
+        }
+
+        /// <summary>
         /// The system kills the app's process for memory and recreates the sticky service T: a
         /// new instance is created and started with a null intent.
         /// </summary>
-        public static void KillAndRecreate<T>() where T : Service, new()
+        public static void KillAndRecreate<T>() where T : Service
         {
             Looper.MainLooper.Post(() =>
             {
-                var service = new T();
-                Services[typeof(T)] = service;
-                Console.WriteLine("Service recreated: " + typeof(T).Name);
-                service.OnCreate();
-                service.OnStartCommand(null, 0, ++StartId);
+                Services.Remove(typeof(T));
+                Start(typeof(T), null);
             });
             Looper.MainLooper.RunFor(300);
         }

@@ -39,17 +39,7 @@ namespace Android.Content
         /// </summary>
         public ComponentName StartService(Intent service)
         {
-            Android.OS.Looper.MainLooper.Post(() =>
-            {
-                if (!StandInDevice.Services.TryGetValue(service.Component, out var running))
-                {
-                    running = (Service)Activator.CreateInstance(service.Component);
-                    StandInDevice.Services[service.Component] = running;
-                    Console.WriteLine("Service started: " + service.Component.Name);
-                    running.OnCreate();
-                }
-                running.OnStartCommand(service, 0, ++StandInDevice.StartId);
-            });
+            Android.OS.Looper.MainLooper.Post(() => StandInDevice.Start(service.Component, service));
             return new ComponentName();
         }
 
