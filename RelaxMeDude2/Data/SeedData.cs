@@ -15,7 +15,7 @@ namespace RelaxMeDude2.Data
         public static bool Fill(IDictionary<string, object> properties)
         {
             var written = false;
-            using (var reader = new StreamReader(typeof(SeedData).Assembly.GetManifestResourceStream("RelaxMeDude2.src.Data.SeedData.json")))
+            using (var reader = new StreamReader(typeof(SeedData).Assembly.GetManifestResourceStream("RelaxMeDude2.Data.SeedData.json")))
             {
                 foreach (var key in JObject.Parse(reader.ReadToEnd()).Properties())
                 {
