@@ -41,7 +41,7 @@ namespace RelaxMeDude.Droid
         }
       
         public MediaPlayer Mplayer;
-        int ss;
+        int lastViewType;
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
             // A sticky service that the system recreates gets a null intent: there is no command
@@ -58,7 +58,7 @@ namespace RelaxMeDude.Droid
             int t = intent.GetIntExtra("PLAYER_SEEKTO_MS", (int)ActionView.PlayFlage);
             ViewType view = (ViewType)intent.GetIntExtra("VIEW_TYPE", (int)ViewType.HomeScreen);
            ActionSource Actionsource = (ActionSource)intent.GetIntExtra("ACTION_SOURCE", (int)ActionSource.UI);
-            ss =(int) view;
+            lastViewType =(int) view;
 
             if (Actionsource == ActionSource.Notification)
             {
@@ -82,7 +82,7 @@ namespace RelaxMeDude.Droid
                         {
                             // startId serves as the notification id; it is at least 1, and
                             // StartForeground does not accept an id of zero.
-                            StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PauseFlage));
+                            StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusicNotification(ActionView.PauseFlage));
 
                             App.currentStatus.MactionSource = ActionSource.UI;
                         }
@@ -92,7 +92,7 @@ namespace RelaxMeDude.Droid
                             try
                             {
 
-                                MyPlaer(Actionview, uri, t, Actionsource, view);
+                                MyPlayer(Actionview, uri, t, Actionsource, view);
 
                             }
                             catch (Exception er)
@@ -115,13 +115,13 @@ namespace RelaxMeDude.Droid
                             // The notification offers the opposite of the requested action: a page
                             // PauseFlage shows a PlayFlage button, anything else shows PauseFlage.
                             if (Actionview == ActionView.PauseFlage)
-                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PlayFlage));
+                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusicNotification(ActionView.PlayFlage));
                             else
-                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusnicNotification(ActionView.PauseFlage));
+                                StartForeground(startId, RelaxMeDude.Droid.Services.HelpingService.MusicNotification(ActionView.PauseFlage));
                             // The page hands the sound to the notification, as NotificationOpening does.
                             App.currentStatus.MactionSource = ActionSource.UI;
 
-                            MyPlaer(Actionview, uri, t, Actionsource, view);
+                            MyPlayer(Actionview, uri, t, Actionsource, view);
 
                         }
 
@@ -130,7 +130,7 @@ namespace RelaxMeDude.Droid
                         {
 
                             StopForeground(true);
-                            MyPlaer(Actionview, uri, t, Actionsource, view);
+                            MyPlayer(Actionview, uri, t, Actionsource, view);
 
                             break;
                         }
@@ -147,10 +147,10 @@ namespace RelaxMeDude.Droid
             // playback control can resume without the page starting it again.
             return StartCommandResult.Sticky;
         }
-        public void MyPlaer(ActionView actionView, string uri, int tt,ActionSource Actionsource,ViewType viewType)
+        public void MyPlayer(ActionView actionView, string uri, int seekToMs,ActionSource Actionsource,ViewType viewType)
         {
             // Only music loops; every other view type plays its asset once and stops.
-            bool islooping = viewType == ViewType.HomeScreen ? true : false;
+            bool islooping = viewType == ViewType.HomeScreen;
 
             switch (actionView)
             {
@@ -164,7 +164,7 @@ namespace RelaxMeDude.Droid
                        
                         // From API 26 the player is routed through AudioAttributes; older devices
                         // fall back to the music stream type.
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                        if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                         {
                             AudioAttributes audioAttributes = new AudioAttributes.Builder()
                               .SetUsage(AudioUsageKind.Media)
@@ -209,7 +209,7 @@ namespace RelaxMeDude.Droid
                     break;
                 case ActionView.SeekToFlage:
                     {
-                        Mplayer.SeekTo(tt);
+                        Mplayer.SeekTo(seekToMs);
                     }
                     break;
                 // After Release the player cannot be reused, so an InitFlage is needed to build a new
@@ -287,13 +287,13 @@ namespace RelaxMeDude.Droid
         {
             return base.StopService(name);
         }
-        public class Upadter : global::Android.OS.Handler
+        public class Updater : global::Android.OS.Handler
         {
 
             public global::Android.Media.MediaPlayer Mplayer;
             private BackgroundSoundService Mycontext;
 
-            public Upadter(global::Android.OS.Looper looper, BackgroundSoundService context) : base(looper)
+            public Updater(global::Android.OS.Looper looper, BackgroundSoundService context) : base(looper)
             {
                 Mycontext = context;
             }
@@ -322,16 +322,16 @@ namespace RelaxMeDude.Droid
             // Only alarm tones are listed; the cursor walks them in the manager's order.
             ringtone.SetType(RingtoneType.Alarm);
             var cur = ringtone.Cursor;
-            List<KeyValuePair<string, object>> a = new List<KeyValuePair<string, object>>();
+            List<KeyValuePair<string, object>> tones = new List<KeyValuePair<string, object>>();
             while (cur.MoveToNext())
             {
               
                 // The tone title becomes the key and the tone's own uri the value, so two tones
                 // with the same title give two entries with equal keys.
-                a.Add(new KeyValuePair<string, object>(cur.GetString(cur.GetColumnIndex(Android.Provider.MediaStore.MediaColumns.Title)), ringtone.GetRingtoneUri(cur.Position)));
+                tones.Add(new KeyValuePair<string, object>(cur.GetString(cur.GetColumnIndex(Android.Provider.MediaStore.MediaColumns.Title)), ringtone.GetRingtoneUri(cur.Position)));
                 
             }
-            return a;
+            return tones;
         }
 
         public void MusicAction(ActionView Action, string uri, int t, ActionType Actiontype, ActionSource source,ViewType viewType)
@@ -352,18 +352,18 @@ namespace RelaxMeDude.Droid
         }
 
 
-        public void ShareText(string sHARE_TEXT)
+        public void ShareText(string text)
         {
             Intent sendIntent = new Intent();
             sendIntent.SetAction(Intent.ActionSend);
-            sendIntent.PutExtra(Intent.ExtraText, sHARE_TEXT);
+            sendIntent.PutExtra(Intent.ExtraText, text);
             sendIntent.SetType("text/plain");
-            Intent ie = Intent.CreateChooser(sendIntent, "Share With");
+            Intent chooser = Intent.CreateChooser(sendIntent, "Share With");
             // SetFlags replaces the flags rather than adding to them, so the chooser starts with
             // NewTask alone.
-            ie.SetFlags(ActivityFlags.ClearTop);
-            ie.SetFlags(ActivityFlags.NewTask);
-            MainActivity.Instance.StartActivity(ie);
+            chooser.SetFlags(ActivityFlags.ClearTop);
+            chooser.SetFlags(ActivityFlags.NewTask);
+            MainActivity.Instance.StartActivity(chooser);
         }
 
 

@@ -22,7 +22,7 @@ namespace RelaxMeDude.Droid
             var metrics = Resources.DisplayMetrics;
             App.ScreenWidth = metrics.WidthPixels / metrics.Density;
             App.ScreenHeight = metrics.HeightPixels / metrics.Density;
-            App.PakageName = PackageName;
+            App.PackageName = PackageName;
             LoadApplication(new App());
         }
     }

@@ -16,7 +16,7 @@ namespace RelaxMeDude
         public static CurrentStatus currentStatus;
         public static double ScreenHeight;
         public static double ScreenWidth;
-        public static string PakageName;
+        public static string PackageName;
 
         public App()
         {

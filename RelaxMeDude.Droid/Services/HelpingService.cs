@@ -7,6 +7,7 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
+using RelaxMeDude2.Configuration;
 using RelaxMeDude2.Enums;
 using RelaxMeDude2.Models;
 using System.Linq;
@@ -25,7 +26,7 @@ namespace RelaxMeDude.Droid.Services
         /// Builds the custom-view status notification. flags is the state sent back with the
         /// play/pause intent, and it also picks which of the two buttons is shown.
         /// </summary>
-        public static Notification MusnicNotification(ActionView flags=ActionView.InitFlage)
+        public static Notification MusicNotification(ActionView flags=ActionView.InitFlage)
         {
 
 
@@ -52,18 +53,18 @@ namespace RelaxMeDude.Droid.Services
             // OneShot means each PendingIntent fires once. After a tap, the notification has to be
             // rebuilt for its buttons to work again.
             notificationOptimized.SetOnClickPendingIntent(Resource.Id.player_next_track,
-                PendingIntent.GetService(Application.Context, 5, notificationIntentForNext,
+                PendingIntent.GetService(Application.Context, Constants.STOP_MUSIC_NOTIFICATION_REQUEST_CODE, notificationIntentForNext,
                     PendingIntentFlags.OneShot));
 
             // player_previous_track and play_pause both use request code 4 with the same intent,
             // so they resolve to one PendingIntent. Whichever of the two is visible sends the same
             // play/pause command.
             notificationOptimized.SetOnClickPendingIntent(Resource.Id.player_previous_track,
-                PendingIntent.GetService(Application.Context, 4, notificationIntentPlayOrPause,
+                PendingIntent.GetService(Application.Context, Constants.PLAYPAUSE_MUSIC_NOTIFICATION_REQUEST_CODE, notificationIntentPlayOrPause,
                     PendingIntentFlags.OneShot));
 
             notificationOptimized.SetOnClickPendingIntent(Resource.Id.play_pause,
-                PendingIntent.GetService(Application.Context, 4, notificationIntentPlayOrPause,
+                PendingIntent.GetService(Application.Context, Constants.PLAYPAUSE_MUSIC_NOTIFICATION_REQUEST_CODE, notificationIntentPlayOrPause,
                     PendingIntentFlags.OneShot));
 
 
@@ -121,14 +122,14 @@ namespace RelaxMeDude.Droid.Services
         /// Removes the notification posted under id 6. Calling this when nothing is posted has no
         /// effect.
         /// </summary>
-        public static void MusnicNotificationHide(BackgroundSoundService context)
+        public static void MusicNotificationHide(BackgroundSoundService context)
         {
             var mNotificationManager =
                 context.GetSystemService(Context.NotificationService) as NotificationManager;
 
 
            
-            mNotificationManager.Cancel(6);
+            mNotificationManager.Cancel(Constants.MUSIC_NOTIFICATION_ID);
         }
     }
 }

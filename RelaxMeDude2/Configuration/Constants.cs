@@ -6,19 +6,19 @@ namespace RelaxMeDude2.Configuration
         /// Request codes and ids start at zero and must stay distinct, since they identify alarms
         /// and notifications.
         /// </summary>
-        public const int ALARM_WAKE_RWQUESR_CODE = 0;
-        public const int ALARM_SLEEP_RWQUESR_CODE = 1;
+        public const int ALARM_WAKE_REQUEST_CODE = 0;
+        public const int ALARM_SLEEP_REQUEST_CODE = 1;
         public const int ALARM_NOTIFICATION_ID = 2;
         public const int ALARM_SNOOZE_ID= 3;
-        public const int PLAYPAUSE_MUSIC_NOTIFICATIO_REQUEST_CODE = 4;
-        public const int STOP_MUSIC_NOTIFICATIO_REQUEST_CODE = 5;
+        public const int PLAYPAUSE_MUSIC_NOTIFICATION_REQUEST_CODE = 4;
+        public const int STOP_MUSIC_NOTIFICATION_REQUEST_CODE = 5;
         public const int MUSIC_NOTIFICATION_ID = 6;
         public const int ACTION_TYPE_CLOSING_NOTIFICATION = 7;
         public const int ACTION_TYPE_CLOSING_APP = 8;
         public const int ACTION_TYPE_ONGOING = 9;
         public const int ACTION_SOURCE_UI = 10;
         public const int ACTION_SOURCE_NOTIFICATION = 11;
-        public const int ACTION_TYPE_OPENIING_APP = 12; 
+        public const int ACTION_TYPE_OPENING_APP = 12; 
         public const string NOTIFICATION_TEXT = "Relaxing Sounds for Sleep.";
         /// <summary>
         /// Text handed to IService.ShareText.

@@ -18,7 +18,7 @@ namespace RelaxMeDude2.Interfaces
         /// </summary>
         void MusicAction(ActionView Action, string uri, int t, ActionType ActionType, ActionSource ActionSource,ViewType viewType);
 
-        void ShareText(string sHARE_TEXT);
+        void ShareText(string text);
 
     }
 }

@@ -127,7 +127,7 @@ namespace RelaxMeDude2.Views
                     }
                     else
                     {
-                        Device.OpenUri(new Uri("https://play.google.com/store/apps/details?id=" + App.PakageName));
+                        Device.OpenUri(new Uri("https://play.google.com/store/apps/details?id=" + App.PackageName));
                     }
                     break;
                 case "Share":
