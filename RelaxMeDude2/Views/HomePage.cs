@@ -34,7 +34,7 @@ namespace RelaxMeDude2.Views
 
         public ContentView MenuContainer;
 
-        public bool IsNavigatingPAge;
+        public bool IsNavigatingPage;
 
         public bool IsPlayPageOnScreen;
 
@@ -43,8 +43,8 @@ namespace RelaxMeDude2.Views
         public IPageStates CurrentPage;
 
 
-        private bool IsApplaucched;
-        private bool IsbreathPage;
+        private bool IsAppLaunched;
+        private bool IsBreathePage;
 
         public static bool NeedToreloadPage;
 
@@ -55,7 +55,7 @@ namespace RelaxMeDude2.Views
 
 
             IsHomeActive = true;
-            IsApplaucched = true;
+            IsAppLaunched = true;
 
             NavigationPage.SetHasNavigationBar(this, false);
 
@@ -192,7 +192,7 @@ namespace RelaxMeDude2.Views
 
             MenuContainer.BindingContext = this;
 
-            MenuContainer.SetBinding(VisualElement.TranslationXProperty, new Binding("Width", converter: new MConverter()));
+            MenuContainer.SetBinding(VisualElement.TranslationXProperty, new Binding("Width", converter: new NegateConverter()));
 
             MenuContainer.TranslationX = -RelaxMeDude.App.ScreenWidth;
 
@@ -239,7 +239,7 @@ namespace RelaxMeDude2.Views
                 PrevActiveTab = _sender;
             }
 
-            IsbreathPage = false;
+            IsBreathePage = false;
 
             switch (_sender.StyleId)
             {
@@ -275,7 +275,7 @@ namespace RelaxMeDude2.Views
                     break;
 
                 case "3":
-                    IsbreathPage = true;
+                    IsBreathePage = true;
                     var breathe = new Breathe(this);
                     MainContainer.Children.Add(breathe);
                     CurrentPage = breathe;
@@ -311,7 +311,7 @@ namespace RelaxMeDude2.Views
         {
             base.OnAppearing();
 
-            if (IsNavigatingPAge)
+            if (IsNavigatingPage)
             {
                 if (IsHomeActive)
                 {
@@ -332,12 +332,12 @@ namespace RelaxMeDude2.Views
                 }
             }
 
-            if (IsApplaucched)
+            if (IsAppLaunched)
             {
-                IsApplaucched = false;
+                IsAppLaunched = false;
                 CurrentPage?.Onstart();
             }
-            else if (IsbreathPage)
+            else if (IsBreathePage)
             {
                 CurrentPage?.OnClose();
             }
@@ -357,7 +357,7 @@ namespace RelaxMeDude2.Views
                 CurrentPage.Onstart();
             }
 
-            RelaxMeDude.App.IsMinimized = IsNavigatingPAge = false;
+            RelaxMeDude.App.IsMinimized = IsNavigatingPage = false;
 
             if (Mstory == null)
             {
@@ -444,7 +444,7 @@ namespace RelaxMeDude2.Views
         {
             base.OnDisappearing();
 
-            RelaxMeDude.App.IsMinimized = !IsNavigatingPAge;
+            RelaxMeDude.App.IsMinimized = !IsNavigatingPage;
 
             if (RelaxMeDude.App.IsMinimized && !IsHomeActive)
             {
@@ -463,7 +463,7 @@ namespace RelaxMeDude2.Views
                     MyService.MusicAction(ActionView.PauseFlage, "", 0, ActionType.UIOnGoing, ActionSource.UI, ViewType.HomeScreen);
                 }
             }
-            if (IsbreathPage)
+            if (IsBreathePage)
             {
                 CurrentPage?.OnClose();
             }

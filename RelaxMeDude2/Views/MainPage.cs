@@ -288,7 +288,7 @@ namespace RelaxMeDude2.Views
             Mcontent.Children.Add(Cvv);
 
             // Returning to the page, or coming back from a modal page, always resumes playback.
-            if (IsInited || MhomePage.IsNavigatingPAge)
+            if (IsInited || MhomePage.IsNavigatingPage)
             {
                 App.IsPlaying = true;
                 ButtonPlayer.Source = "pause";

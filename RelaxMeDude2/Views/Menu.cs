@@ -15,7 +15,7 @@ namespace RelaxMeDude2.Views
     public class Menu : Grid
     {
         HomePage HomePage;
-        bool IsbusyPage = false;
+        bool IsBusy = false;
         public Menu(HomePage homePage)
         {
             HomePage = homePage;
@@ -101,23 +101,23 @@ namespace RelaxMeDude2.Views
         /// </summary>
         private async void MyTap(object x)
         {
-            if (IsbusyPage)
+            if (IsBusy)
             {
                 return;
             }
-            IsbusyPage = true;
+            IsBusy = true;
             switch ((x as MenuModel).Name)
             {
                 case "FeedBack":
-                    // IsNavigatingPAge marks a modal page, so the home page resumes playback on
+                    // IsNavigatingPage marks a modal page, so the home page resumes playback on
                     // return.
-                    HomePage.IsNavigatingPAge = true;
+                    HomePage.IsNavigatingPage = true;
                     // The same About page serves both entries. False picks the feedback form, true
                     // the about view.
                     await Navigation.PushModalAsync(new About(false), false);
                     break;
                 case "About Us":
-                    HomePage.IsNavigatingPAge = true;
+                    HomePage.IsNavigatingPage = true;
                     await Navigation.PushModalAsync(new About(true), false);
                     break;
                 case "Rate Us":
@@ -144,7 +144,7 @@ namespace RelaxMeDude2.Views
                     }
                     break;
                 case "Subscription":
-                    HomePage.IsNavigatingPAge = true;
+                    HomePage.IsNavigatingPage = true;
                     await Navigation.PushModalAsync(new Premuim());
                     break;
                 default:
@@ -152,14 +152,14 @@ namespace RelaxMeDude2.Views
             }
             // After any action the menu slides fully off screen to the left, by its own width.
             HomePage.MenuContainer.TranslationX = -Width;
-            IsbusyPage = false;
+            IsBusy = false;
         }
     }
 
     /// <summary>
     /// Returns the negated number. Throws if value is null or does not parse as a double.
     /// </summary>
-    class MConverter : IValueConverter
+    class NegateConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {

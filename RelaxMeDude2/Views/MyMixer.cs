@@ -29,7 +29,7 @@ namespace RelaxMeDude2.Views
         FileDownloader MyDownloader;
         ProgressBar CurrentProgressBar;
         Image CurrentPImage;
-        MixerModel CurretnDownloadingItem;
+        MixerModel CurrentDownloadingItem;
         bool IsDownloadBusy = false;
         public MyMixer(HomePage home)
         {
@@ -222,7 +222,7 @@ namespace RelaxMeDude2.Views
                 // the order built in InitGrids.
                 CurrentProgressBar = (image.Parent as Xamarin.Forms.Grid).Children[2] as ProgressBar;
                 CurrentPImage = (image.Parent as Xamarin.Forms.Grid).Children[3] as Image;
-                CurretnDownloadingItem = i;
+                CurrentDownloadingItem = i;
                 CurrentPImage.IsVisible = false;
                 CurrentProgressBar.IsVisible = true;
                 if (MyDownloader == null)
@@ -303,9 +303,9 @@ namespace RelaxMeDude2.Views
                 CurrentPImage.IsVisible = true;
                 // Cindex is used as the position in ImageArray, so the stored list order must
                 // match each item's Cindex.
-                ImageArray[CurretnDownloadingItem.Cindex].LabelImage = "slock.png";
-                ImageArray[CurretnDownloadingItem.Cindex].Isdownloaded = true;
-                ImageArray[CurretnDownloadingItem.Cindex].SoundUri = DependencyService.Get<IService>().GetPath() + "/" + CurretnDownloadingItem.ImageUri + ".mp3";
+                ImageArray[CurrentDownloadingItem.Cindex].LabelImage = "slock.png";
+                ImageArray[CurrentDownloadingItem.Cindex].Isdownloaded = true;
+                ImageArray[CurrentDownloadingItem.Cindex].SoundUri = DependencyService.Get<IService>().GetPath() + "/" + CurrentDownloadingItem.ImageUri + ".mp3";
                 // State is written back to the app properties so the downloaded flag stays across
                 // restarts.
                 Application.Current.Properties["MIXER_DATA"] = JsonConvert.SerializeObject(ImageArray);

@@ -24,14 +24,14 @@ namespace RelaxMeDude2.Views
         /// Each entry is the object[] {button container, model} given to the command, and it is
         /// compared by reference when removing.
         /// </summary>
-        List<object> DownloadQue = new List<object>();
+        List<object> DownloadQueue = new List<object>();
         ProgressBar bar;
         ImageButton Dbutton;
         ItemModel CurrentFile;
         bool IsDownloadBusy = false;
         bool IsDownloadCancel = false;
 
-        PlayView MplayViewPAge;
+        PlayView MplayViewPage;
         FileDownloader MyDownloader;
 
         public MyStories(HomePage homePage) : base()
@@ -119,10 +119,10 @@ namespace RelaxMeDude2.Views
                     if (item.IsItemPurchased && item.IsDownloaded)
                     {
                         homePage.IsPlayPageOnScreen = true;
-                        MplayViewPAge = new PlayView(item, homePage);
-                        homePage.MainContainer.Children.Add(MplayViewPAge);
+                        MplayViewPage = new PlayView(item, homePage);
+                        homePage.MainContainer.Children.Add(MplayViewPage);
 
-                        homePage.CurrentPage = MplayViewPAge;
+                        homePage.CurrentPage = MplayViewPage;
                         // The new play view is child 1; it slides into place and the old page at
                         // child 0 is removed.
                         homePage.MainContainer.Children[1].TranslateTo(0, 0, 300, Easing.Linear);
@@ -173,9 +173,9 @@ namespace RelaxMeDude2.Views
                 (((e as object[])[0] as StackLayout).Children[1] as ImageButton).Source = "download.png";
                 // An entry still in the queue has not started yet, so removing it is enough;
                 // otherwise it is the current download.
-                if (DownloadQue.Contains(e))
+                if (DownloadQueue.Contains(e))
                 {
-                    DownloadQue.Remove(e);
+                    DownloadQueue.Remove(e);
                 }
                 else
                 {
@@ -188,7 +188,7 @@ namespace RelaxMeDude2.Views
                 var item = (e as object[])[1] as ItemModel;
                 if (!item.IsDownloaded)
                 {
-                    DownloadQue.Add(e);
+                    DownloadQueue.Add(e);
                     if (!IsDownloadBusy)
                     {
                         StartDownload();
@@ -203,11 +203,11 @@ namespace RelaxMeDude2.Views
 
         private void StartDownload()
         {
-            if (DownloadQue.Count > 0)
+            if (DownloadQueue.Count > 0)
             {
-                var downloadItem = DownloadQue[0] as object[];
+                var downloadItem = DownloadQueue[0] as object[];
                 // Dequeue first so a cancel tap sees it as running, not queued.
-                DownloadQue.Remove(DownloadQue[0]);
+                DownloadQueue.Remove(DownloadQueue[0]);
                 bar = (downloadItem[0] as StackLayout).Children[0] as ProgressBar;
                 Dbutton = (downloadItem[0] as StackLayout).Children[1] as ImageButton;
                 CurrentFile = downloadItem[1] as ItemModel;
@@ -238,8 +238,8 @@ namespace RelaxMeDude2.Views
 
         public void OnClose()
         {
-            if (MplayViewPAge != null)
-                MplayViewPAge.OnClose();
+            if (MplayViewPage != null)
+                MplayViewPage.OnClose();
         }
         public void File_DownloadProgress_Changed(DownloadProgressChangedEventArgs e)
         {
