@@ -22,19 +22,19 @@ namespace RelaxMeDude2.Views
     class MainPage : Grid, IPageStates, IFileDownloader
     {
         public ImageButton ButtonPlayer;
-        bool AnimeBusy = false;
+        bool IsAnimating = false;
         private HomePage MhomePage;
         private Grid Mcontent;
         private Image BackImage;
-        private CarouselViewControl Cvv;
+        private CarouselViewControl Carousel;
         private IService service;
         public static bool IsInited = false;
         private FileDownloader downloader;
         /// <summary>
-        /// CitemIndex is -1 when no download is running; otherwise 0, 1 or 2, picking which
+        /// RemoteDataIndex is -1 when no download is running; otherwise 0, 1 or 2, picking which
         /// RemoteData entry of the current item is being fetched.
         /// </summary>
-        private int Pi, CitemIndex = -1;
+        private int PlayingIndex, RemoteDataIndex = -1;
         private List<SliderModel> MsliderModel;
         ProgressBar CurrentProgressBar;
         Button CurrentPurchasebutton;
@@ -115,9 +115,9 @@ namespace RelaxMeDude2.Views
         /// </summary>
         private void Tapg_Tapped()
         {
-            if (AnimeBusy == false)
+            if (IsAnimating == false)
             {
-                AnimeBusy = true;
+                IsAnimating = true;
                 // A menu at TranslationY 0 counts as collapsed. The title and button slide up off
                 // screen while the menu drops by its own height plus 2.
                 if (MhomePage.MainMenu.TranslationY == 0)
@@ -132,24 +132,24 @@ namespace RelaxMeDude2.Views
                     Children[2].TranslateTo(0, 0, 400, Easing.Linear);
                     MhomePage.MainMenu.TranslateTo(0, 0, 400, Easing.Linear);
                 }
-                AnimeBusy = false;
+                IsAnimating = false;
             }
         }
 
         /// <summary>
-        /// Pi holds the index of the track last sent to the service, so re-selecting the same scene
+        /// PlayingIndex holds the index of the track last sent to the service, so re-selecting the same scene
         /// does not restart its sound.
         /// </summary>
         private void ChangeMusic(int i)
         {
-            if (i != Pi)
+            if (i != PlayingIndex)
             {
                 // The first call sends InitFlage and marks playback as started. Later calls switch
                 // the track and keep the current play or pause state.
                 if (IsInited)
                 {
                     // Track file names are built from the index: position 3 plays "relax3.mp3".
-                    service.MusicAction(App.IsPlaying == true ? ActionView.UpdateAndPlayFlag : ActionView.UpdateFlag, "relax" + i + ".mp3", 0, ActionType.UIOnGoing, ActionSource.UI, ViewType.HomeScreen);
+                    service.MusicAction(App.IsPlaying ? ActionView.UpdateAndPlayFlag : ActionView.UpdateFlag, "relax" + i + ".mp3", 0, ActionType.UIOnGoing, ActionSource.UI, ViewType.HomeScreen);
                 }
                 else
                 {
@@ -157,7 +157,7 @@ namespace RelaxMeDude2.Views
                     App.IsPlaying = IsInited = true;
                     service.MusicAction(ActionView.InitFlage, "relax" + i + ".mp3", 0, ActionType.UIOnGoing, ActionSource.UI, ViewType.HomeScreen);
                 }
-                Pi = i;
+                PlayingIndex = i;
                 App.currentStatus.Index = i;
             }
         }
@@ -178,9 +178,9 @@ namespace RelaxMeDude2.Views
             MsliderModel = JsonConvert.DeserializeObject<List<SliderModel>>(Application.Current.Properties["MY_SLIDER_CONTENT"].ToString());
             // -1 forces ChangeMusic to treat any first position as a change when nothing is
             // playing. When playing, the current track is kept.
-            Pi = App.IsPlaying == true ? App.currentStatus.Index : -1;
+            PlayingIndex = App.IsPlaying ? App.currentStatus.Index : -1;
 
-            Cvv = new CarouselViewControl()
+            Carousel = new CarouselViewControl()
             {
                 ItemsSource = MsliderModel,
                 Position = App.currentStatus.Index,
@@ -237,7 +237,7 @@ namespace RelaxMeDude2.Views
                     {
                         // Any value of 0 or above means a download is already running, so a second
                         // one is refused.
-                        if (CitemIndex >= 0)
+                        if (RemoteDataIndex >= 0)
                         {
                             MhomePage.DisplayAlert("Alert", "One of file downloading already started, try after that", "Ok");
                         }
@@ -259,12 +259,12 @@ namespace RelaxMeDude2.Views
                                     downloader = new FileDownloader(this);
                                 }
                                 // Moves from -1 to 0, so the first file fetched is RemoteData[0].
-                                CitemIndex++;
+                                RemoteDataIndex++;
                                 // The first download starts off the UI thread. Later steps are
                                 // chained from File_Download_Completed.
                                 Task.Factory.StartNew(() =>
                                 {
-                                    downloader.DownloadFileFromURLToPath(CurrentDownloadingItem.RemoteData[CitemIndex].Uri, Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + CurrentDownloadingItem.RemoteData[CitemIndex].Name);
+                                    downloader.DownloadFileFromURLToPath(CurrentDownloadingItem.RemoteData[RemoteDataIndex].Uri, Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + CurrentDownloadingItem.RemoteData[RemoteDataIndex].Name);
                                 });
                             }
                             else
@@ -274,18 +274,18 @@ namespace RelaxMeDude2.Views
 
                         }
                     });
-                    Grid go = new Grid();
-                    go.Children.Add(MyCachedImage);
-                    go.Children.Add(BackImage);
-                    go.Children.Add(ProgressBar);
-                    go.Children.Add(Purchasebutton);
-                    return go;
+                    Grid cell = new Grid();
+                    cell.Children.Add(MyCachedImage);
+                    cell.Children.Add(BackImage);
+                    cell.Children.Add(ProgressBar);
+                    cell.Children.Add(Purchasebutton);
+                    return cell;
                 })
             };
 
-            Cvv.PositionSelected += Cvv_PositionSelected;
-            Cvv.Scrolled += Cvv_Scrolled;
-            Mcontent.Children.Add(Cvv);
+            Carousel.PositionSelected += Carousel_PositionSelected;
+            Carousel.Scrolled += Carousel_Scrolled;
+            Mcontent.Children.Add(Carousel);
 
             // Returning to the page, or coming back from a modal page, always resumes playback.
             if (IsInited || MhomePage.IsNavigatingPage)
@@ -299,7 +299,7 @@ namespace RelaxMeDude2.Views
             return Task.FromResult(0);
         }
 
-        private void Cvv_Scrolled(object sender, ScrolledEventArgs e)
+        private void Carousel_Scrolled(object sender, ScrolledEventArgs e)
         {
             if (e.Direction == ScrollDirection.Left)
             {
@@ -310,7 +310,7 @@ namespace RelaxMeDude2.Views
         /// <summary>
         /// Purchased scenes start or switch their sound. Swiping to a locked scene pauses playback.
         /// </summary>
-        private void Cvv_PositionSelected(object sender, PositionSelectedEventArgs e)
+        private void Carousel_PositionSelected(object sender, PositionSelectedEventArgs e)
         {
             ButtonPlayer.IsVisible = MsliderModel[e.NewValue].IsItemPurchased;
             if (MsliderModel[e.NewValue].IsItemPurchased)
@@ -343,13 +343,13 @@ namespace RelaxMeDude2.Views
                 Mcontent.Children.RemoveAt(1);
             }
 
-            Cvv.PositionSelected -= Cvv_PositionSelected;
-            Cvv.Scrolled -= Cvv_Scrolled;
+            Carousel.PositionSelected -= Carousel_PositionSelected;
+            Carousel.Scrolled -= Carousel_Scrolled;
             // Clears the carousel's list; MsliderModel keeps a copy of it for a download that is
             // still running, until M_start_taskview reads it again.
             MsliderModel = new List<SliderModel>(MsliderModel);
-            Cvv.ItemsSource.GetList().Clear();
-            Cvv = null;
+            Carousel.ItemsSource.GetList().Clear();
+            Carousel = null;
             // Sound keeps playing only when the app is minimized while playing; every other close
             // pauses it.
             if (App.IsPlaying && App.IsMinimized)
@@ -377,10 +377,10 @@ namespace RelaxMeDude2.Views
         /// </summary>
         public void File_Download_Completed(System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            string data = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + CurrentDownloadingItem.RemoteData[CitemIndex].Name;
+            string data = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + CurrentDownloadingItem.RemoteData[RemoteDataIndex].Name;
             // The path is recorded before the error check, so a failed download still sets the
             // model field to its target path.
-            switch (CitemIndex)
+            switch (RemoteDataIndex)
             {
                 case 0:
                     MsliderModel[CurrentDownloadingItem.Cindex].ImageUriPlaceHolder = data;
@@ -401,21 +401,21 @@ namespace RelaxMeDude2.Views
                 {
                     CurrentProgressBar.IsVisible = false;
                     CurrentPurchasebutton.IsVisible = true;
-                    CitemIndex = -1;
+                    RemoteDataIndex = -1;
                 });
             }
             else
             {
                 // Each completion starts the next of the three files. This runs on the
                 // downloader's callback thread.
-                if (CitemIndex < 2)
+                if (RemoteDataIndex < 2)
                 {
-                    CitemIndex++;
-                    downloader.DownloadFileFromURLToPath(CurrentDownloadingItem.RemoteData[CitemIndex].Uri, Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + CurrentDownloadingItem.RemoteData[CitemIndex].Name);
+                    RemoteDataIndex++;
+                    downloader.DownloadFileFromURLToPath(CurrentDownloadingItem.RemoteData[RemoteDataIndex].Uri, Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + CurrentDownloadingItem.RemoteData[RemoteDataIndex].Name);
                 }
                 else
                 {
-                    // Model changes and the rebuild run on the UI thread. CitemIndex is reset
+                    // Model changes and the rebuild run on the UI thread. RemoteDataIndex is reset
                     // before the rebuild, so new downloads are allowed.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
@@ -424,14 +424,14 @@ namespace RelaxMeDude2.Views
                         MsliderModel[CurrentDownloadingItem.Cindex].LabelImage = "lock.png";
                         Application.Current.Properties["MY_SLIDER_CONTENT"] = Newtonsoft.Json.JsonConvert.SerializeObject(MsliderModel);
                         await Application.Current.SavePropertiesAsync();
-                        CitemIndex = -1;
+                        RemoteDataIndex = -1;
                         // An open page swaps its carousel for one built from the saved JSON; a
                         // closed page builds it when it starts again.
-                        if (Cvv != null)
+                        if (Carousel != null)
                         {
-                            Cvv.PositionSelected -= Cvv_PositionSelected;
-                            Cvv.Scrolled -= Cvv_Scrolled;
-                            Mcontent.Children.Remove(Cvv);
+                            Carousel.PositionSelected -= Carousel_PositionSelected;
+                            Carousel.Scrolled -= Carousel_Scrolled;
+                            Mcontent.Children.Remove(Carousel);
                             await M_start_taskview();
                         }
                     });

@@ -21,7 +21,7 @@ namespace RelaxMeDude2.Views
         /// Static, so it is shared by every PlayView; a second instance's loop reads the same flag,
         /// and setting it false stops all slider loops.
         /// </summary>
-        private static bool StopSlider = true;
+        private static bool IsSliderRunning = true;
         /// <summary>
         /// Volume captured after the first Play; the mute toggle compares against it to decide
         /// between muting and restoring.
@@ -66,7 +66,7 @@ namespace RelaxMeDude2.Views
 
                             // The player is unusable after this; the view is dropped right after,
                             // so the slider loop ends first and no handler touches Mplayer again.
-                            StopSlider = false;
+                            IsSliderRunning = false;
                             Mplayer.Dispose();
                             var myStories=new MyStories(homePage);
                             homePage.MainContainer.Children.Add(myStories);
@@ -218,14 +218,14 @@ namespace RelaxMeDude2.Views
                         Command = new Command(x =>{
                             // Same button as Children[2] of the controls row; x is mainLayout via
                             // CommandParameter.
-                            var playBtn =((((((x as StackLayout).Children[4] as StackLayout).Children[2]
-                                    as ImageButton))));
+                            var playBtn = ((x as StackLayout).Children[4] as StackLayout).Children[2]
+                                    as ImageButton;
                             if (Mplayer.IsPlaying)
                             {
                                 Mplayer.Pause();
                                 // Ends the update loop after its current iteration, so the slider
                                 // freezes at the paused position.
-                                StopSlider = false;
+                                IsSliderRunning = false;
                                 playBtn.Source="play.png";
                             }
                             else
@@ -234,7 +234,7 @@ namespace RelaxMeDude2.Views
                                 // Set before StartSlider so the new loop's first check passes.
                                 // Pausing and resuming within one 900 ms delay can leave the old
                                 // loop alive, giving two loops.
-                                StopSlider = true;
+                                IsSliderRunning = true;
                                 StartSlider();
                                 playBtn.Source="pause.png";
                             }
@@ -269,7 +269,7 @@ namespace RelaxMeDude2.Views
                             {
                                 // Stop the loop first, otherwise a pending tick could overwrite
                                 // the reset slider and labels with the old position.
-                                StopSlider = false;
+                                IsSliderRunning = false;
                                 Mplayer.Stop();
                                 progressBar.Value = 0;
                                 // Only minutes and seconds are shown, so a story of 1 h 5 min 3 s
@@ -304,7 +304,7 @@ namespace RelaxMeDude2.Views
             Mplayer.Play();
             // Read after Play so mute/unmute toggles between 0 and the player's starting volume.
             Myvol = Mplayer.Volume;
-            StopSlider = true;
+            IsSliderRunning = true;
             StartSlider();
         }
 
@@ -314,7 +314,7 @@ namespace RelaxMeDude2.Views
         /// </summary>
         private void Mplayer_PlaybackEnded(object sender, EventArgs e)
         {
-            StopSlider = false;
+            IsSliderRunning = false;
             (((Children[1] as StackLayout).Children[4] as StackLayout).Children[2]
                     as ImageButton).Source = "play.png";
         }
@@ -337,15 +337,15 @@ namespace RelaxMeDude2.Views
             {
                 // Duration is read once per loop; remaining time is derived from it, e.g. 300 - 75
                 // = 225 gives 03:45.
-                var tt = Mplayer.Duration;
-                while (StopSlider)
+                var duration = Mplayer.Duration;
+                while (IsSliderRunning)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        var x = Mplayer.CurrentPosition;
-                        progressBar.Value = x;
-                        var current = TimeSpan.FromSeconds(x);
-                        var remaining = TimeSpan.FromSeconds(tt - x);
+                        var position = Mplayer.CurrentPosition;
+                        progressBar.Value = position;
+                        var current = TimeSpan.FromSeconds(position);
+                        var remaining = TimeSpan.FromSeconds(duration - position);
                         (timeView.Children[0] as Label).Text = string.Format("{0:00}:{1:00}", current.Minutes, current.Seconds);
                         (timeView.Children[1] as Label).Text = string.Format("{0:00}:{1:00}", remaining.Minutes, remaining.Seconds);
                     });
@@ -361,7 +361,7 @@ namespace RelaxMeDude2.Views
 
         /// <summary>
         /// Pauses instead of stopping so playback can resume from the same position; the slider
-        /// loop keeps running because StopSlider is untouched.
+        /// loop keeps running because IsSliderRunning is untouched.
         /// </summary>
         public void OnClose()
         {
