@@ -14,7 +14,7 @@ namespace RelaxMeDude2.Views
         static double deg = 0;
         static double scal = 1;
         static int ChangeCycle = 1;
-        private Image bnode;
+        private Image dot;
         private static bool ConRotation;
         private static bool ConRotation1;
         /// <summary>
@@ -22,26 +22,26 @@ namespace RelaxMeDude2.Views
         /// </summary>
         private static int Loops;
         private Label Mtext;
-        private ImageButton Bbutton;
+        private ImageButton PlayButton;
         private Grid Mgrid;
 
         public Breathe(HomePage homePage)
         {
             var height = homePage.Height;
-            bnode = new Image { Source = "bdot.png" };
+            dot = new Image { Source = "bdot.png" };
             Mtext = new Label { FontAttributes = FontAttributes.Bold, Text = "Breathe In", TextColor = Color.White, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
-            Bbutton = new ImageButton
+            PlayButton = new ImageButton
             {
                 BackgroundColor = Color.Transparent,
                 HorizontalOptions = LayoutOptions.Center,
                 Source = "pause.png"
             };
-            Bbutton.Clicked += Bbutton_Clicked;
+            PlayButton.Clicked += PlayButton_Clicked;
             Mgrid = new Grid
             {
                 Children = {
                 new Image{Aspect = Aspect.AspectFit,Source="breatheimg.png",HorizontalOptions = LayoutOptions.CenterAndExpand,VerticalOptions = LayoutOptions.CenterAndExpand},
-                bnode,
+                dot,
                 Mtext }
             };
             // The bottom padding is the main menu's height plus 10, so the play button is not
@@ -59,10 +59,10 @@ namespace RelaxMeDude2.Views
                 Text = "Breathe"
             });
             this.Children.Add(Mgrid);
-            this.Children.Add(Bbutton);
+            this.Children.Add(PlayButton);
         }
 
-        private async void Bbutton_Clicked(object sender, EventArgs e)
+        private async void PlayButton_Clicked(object sender, EventArgs e)
         {
             // Pausing only clears the flags. The loop stops on its next tick, within about 20 ms.
             if (ConRotation && ConRotation1)
@@ -80,7 +80,7 @@ namespace RelaxMeDude2.Views
         public void OnClose()
         {
             ConRotation1 = ConRotation = false;
-            Bbutton.Source = "play.png";
+            PlayButton.Source = "play.png";
         }
 
         public async void Onstart()
@@ -103,7 +103,7 @@ namespace RelaxMeDude2.Views
                 {
                     // Views are changed on the main thread, as the label is below.
                     var rotation = deg;
-                    Device.BeginInvokeOnMainThread(() => bnode.Rotation = rotation);
+                    Device.BeginInvokeOnMainThread(() => dot.Rotation = rotation);
                     // The step of 0.5 is exact in binary, so the == tests on 140, 220 and 360 are
                     // always hit. A full turn is 720 ticks, about 14.4 s at 20 ms each.
                     deg += 0.5;

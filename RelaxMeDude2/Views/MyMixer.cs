@@ -20,21 +20,21 @@ namespace RelaxMeDude2.Views
     /// </summary>
     class MyMixer : Xamarin.Forms.StackLayout, IPageStates, IFileDownloader
     {
-        List<MixerModel> ImageArray;
+        List<MixerModel> MixerItems;
         bool IsFuncBusy = false;
         HomePage homePage;
-        Xamarin.Forms.StackLayout stk;
+        Xamarin.Forms.StackLayout columns;
         List<ISimpleAudioPlayer> Mplayers = new List<ISimpleAudioPlayer>();
         List<int> MplayersIndexer = new List<int>();
         FileDownloader MyDownloader;
         ProgressBar CurrentProgressBar;
-        Image CurrentPImage;
+        Image CurrentLabelImage;
         MixerModel CurrentDownloadingItem;
         bool IsDownloadBusy = false;
         public MyMixer(HomePage home)
         {
             homePage = home;
-            stk = new StackLayout
+            columns = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 Spacing = 40,
@@ -71,9 +71,9 @@ namespace RelaxMeDude2.Views
         {
             // Mixer state is read from the "MIXER_DATA" app property, which must hold at least 28
             // entries because InitGrids reads one per button.
-            ImageArray = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MIXER_DATA"].ToString()));
+            MixerItems = new List<MixerModel>(JsonConvert.DeserializeObject<List<MixerModel>>(Application.Current.Properties["MIXER_DATA"].ToString()));
             Children.Clear();
-            stk.Children.Clear();
+            columns.Children.Clear();
             InitGrids();
         }
 
@@ -84,7 +84,7 @@ namespace RelaxMeDude2.Views
             // loops.
             for (int i = 0; i < 7; i++)
             {
-                Xamarin.Forms.StackLayout stk1 = new StackLayout
+                Xamarin.Forms.StackLayout column = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     VerticalOptions = LayoutOptions.FillAndExpand,
@@ -100,7 +100,7 @@ namespace RelaxMeDude2.Views
                         BackgroundColor = Color.Transparent,
                         HorizontalOptions = LayoutOptions.CenterAndExpand,
                         VerticalOptions = LayoutOptions.CenterAndExpand,
-                        Source = ImageArray[imgIndex].ImageUri,
+                        Source = MixerItems[imgIndex].ImageUri,
                         Command = new Command(x =>
                         {
                             AddToMixer((x as object[])[0] as MixerModel, (x as object[])[1] as ImageButton);
@@ -108,7 +108,7 @@ namespace RelaxMeDude2.Views
                     };
                     // The command gets the model and its own button so AddToMixer can reach the
                     // sibling controls through the button's parent grid.
-                    img.CommandParameter = new object[] { ImageArray[imgIndex], img };
+                    img.CommandParameter = new object[] { MixerItems[imgIndex], img };
                     // Overlay shown while the sound plays; it passes the base button, not itself,
                     // so a tap stops the same player.
                     ImageButton imgOff = new ImageButton()
@@ -125,8 +125,8 @@ namespace RelaxMeDude2.Views
                             AddToMixer((x as object[])[0] as MixerModel, (x as object[])[1] as ImageButton);
                         })
                     };
-                    imgOff.CommandParameter = new object[] { ImageArray[imgIndex], img };
-                    stk1.Children.Add(new StackLayout
+                    imgOff.CommandParameter = new object[] { MixerItems[imgIndex], img };
+                    column.Children.Add(new StackLayout
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.StartAndExpand,
@@ -151,8 +151,8 @@ namespace RelaxMeDude2.Views
                                 Margin=new Thickness(10,0,10,-4)
                             },new Image
                             {
-                                IsVisible=!ImageArray[imgIndex].IsItemPurchased,
-                                Source=ImageArray[imgIndex].LabelImage,
+                                IsVisible=!MixerItems[imgIndex].IsItemPurchased,
+                                Source=MixerItems[imgIndex].LabelImage,
                                 VerticalOptions=LayoutOptions.StartAndExpand,
                                 HorizontalOptions=LayoutOptions.End
                             }
@@ -161,7 +161,7 @@ namespace RelaxMeDude2.Views
 
                         new Label
                         {
-                            Text=ImageArray[imgIndex].Description,
+                            Text=MixerItems[imgIndex].Description,
                             FontSize=Device.GetNamedSize(NamedSize.Micro,typeof(Label)),
                             TextColor=Color.White,
                             VerticalOptions=LayoutOptions.Start,
@@ -171,7 +171,7 @@ namespace RelaxMeDude2.Views
                     });
                     imgIndex++;
                 }
-                stk.Children.Add(stk1);
+                columns.Children.Add(column);
             }
             this.HorizontalOptions = LayoutOptions.FillAndExpand;
             Children.Add(new Label
@@ -190,7 +190,7 @@ namespace RelaxMeDude2.Views
                 Orientation = ScrollOrientation.Horizontal,
                 VerticalOptions = LayoutOptions.FillAndExpand,
 
-                Content = stk
+                Content = columns
             });
         }
 
@@ -221,9 +221,9 @@ namespace RelaxMeDude2.Views
                 // Index 2 of the grid is the progress bar and index 3 the label image, matching
                 // the order built in InitGrids.
                 CurrentProgressBar = (image.Parent as Xamarin.Forms.Grid).Children[2] as ProgressBar;
-                CurrentPImage = (image.Parent as Xamarin.Forms.Grid).Children[3] as Image;
+                CurrentLabelImage = (image.Parent as Xamarin.Forms.Grid).Children[3] as Image;
                 CurrentDownloadingItem = i;
-                CurrentPImage.IsVisible = false;
+                CurrentLabelImage.IsVisible = false;
                 CurrentProgressBar.IsVisible = true;
                 if (MyDownloader == null)
                 {
@@ -243,13 +243,13 @@ namespace RelaxMeDude2.Views
             else if (MplayersIndexer.Contains(i.Cindex))
             {
                 ((image.Parent as Xamarin.Forms.Grid).Children[1] as ImageButton).IsVisible = false;
-                var tp = Mplayers[MplayersIndexer.IndexOf(i.Cindex)];
-                if (tp.IsPlaying)
+                var player = Mplayers[MplayersIndexer.IndexOf(i.Cindex)];
+                if (player.IsPlaying)
                 {
-                    tp.Stop();
+                    player.Stop();
                 }
-                tp.Dispose();
-                Mplayers.Remove(tp);
+                player.Dispose();
+                Mplayers.Remove(player);
                 MplayersIndexer.Remove(i.Cindex);
             }
             else
@@ -258,12 +258,12 @@ namespace RelaxMeDude2.Views
                 if (MplayersIndexer.Count < 13)
                 {
                     ((image.Parent as Xamarin.Forms.Grid).Children[1] as ImageButton).IsVisible = true;
-                    var _player = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
+                    var player = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
                     // A downloaded sound plays from its file, a bundled one from the assets.
-                    _player.Load(System.IO.File.Exists(i.SoundUri) ? System.IO.File.OpenRead(i.SoundUri) : homePage.MyService.GetFileStreamFromAsset(i.SoundUri));
-                    _player.Loop = true;
-                    _player.Play();
-                    Mplayers.Add(_player);
+                    player.Load(System.IO.File.Exists(i.SoundUri) ? System.IO.File.OpenRead(i.SoundUri) : homePage.MyService.GetFileStreamFromAsset(i.SoundUri));
+                    player.Loop = true;
+                    player.Play();
+                    Mplayers.Add(player);
                     MplayersIndexer.Add(i.Cindex);
                 }
             }
@@ -290,7 +290,7 @@ namespace RelaxMeDude2.Views
                 // be tapped again.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    CurrentPImage.IsVisible = true;
+                    CurrentLabelImage.IsVisible = true;
                     CurrentProgressBar.IsVisible = false;
                     IsDownloadBusy = false;
                 });
@@ -299,17 +299,17 @@ namespace RelaxMeDude2.Views
             Device.BeginInvokeOnMainThread(() =>
             {
                 CurrentProgressBar.IsVisible = false;
-                CurrentPImage.Source = "slock";
-                CurrentPImage.IsVisible = true;
-                // Cindex is used as the position in ImageArray, so the stored list order must
+                CurrentLabelImage.Source = "slock";
+                CurrentLabelImage.IsVisible = true;
+                // Cindex is used as the position in MixerItems, so the stored list order must
                 // match each item's Cindex.
-                ImageArray[CurrentDownloadingItem.Cindex].LabelImage = "slock.png";
-                ImageArray[CurrentDownloadingItem.Cindex].Isdownloaded = true;
-                ImageArray[CurrentDownloadingItem.Cindex].SoundUri = DependencyService.Get<IService>().GetPath() + "/" + CurrentDownloadingItem.ImageUri + ".mp3";
+                MixerItems[CurrentDownloadingItem.Cindex].LabelImage = "slock.png";
+                MixerItems[CurrentDownloadingItem.Cindex].Isdownloaded = true;
+                MixerItems[CurrentDownloadingItem.Cindex].SoundUri = DependencyService.Get<IService>().GetPath() + "/" + CurrentDownloadingItem.ImageUri + ".mp3";
                 // State is written back to the app properties so the downloaded flag stays across
                 // restarts.
-                Application.Current.Properties["MIXER_DATA"] = JsonConvert.SerializeObject(ImageArray);
-                var t = Xamarin.Forms.Application.Current.SavePropertiesAsync();
+                Application.Current.Properties["MIXER_DATA"] = JsonConvert.SerializeObject(MixerItems);
+                Xamarin.Forms.Application.Current.SavePropertiesAsync();
                 IsDownloadBusy = false;
             });
         }

@@ -26,7 +26,7 @@ namespace RelaxMeDude2.Views
         /// </summary>
         List<object> DownloadQueue = new List<object>();
         ProgressBar bar;
-        ImageButton Dbutton;
+        ImageButton DownloadButton;
         ItemModel CurrentFile;
         bool IsDownloadBusy = false;
         bool IsDownloadCancel = false;
@@ -48,7 +48,7 @@ namespace RelaxMeDude2.Views
             };
             for (int i = 0; i < MusicList.Count; i++)
             {
-                var _button = new ImageButton
+                var button = new ImageButton
                 {
                     Command = new Command((x) =>
                     {
@@ -92,7 +92,7 @@ namespace RelaxMeDude2.Views
                                             HorizontalOptions=LayoutOptions.FillAndExpand,
                                             ProgressColor=Color.Green
                                         },
-                                        _button
+                                        button
 
                                     }
                                 },0,0 }
@@ -111,8 +111,8 @@ namespace RelaxMeDude2.Views
                     } };
                 // Parent is the StackLayout that holds the progress bar at index 0 and the button
                 // at index 1.
-                _button.CommandParameter = new object[] { _button.Parent, MusicList[i] };
-                gestureRecognizer.CommandParameter = new object[] { _button.Parent, MusicList[i] };
+                button.CommandParameter = new object[] { button.Parent, MusicList[i] };
+                gestureRecognizer.CommandParameter = new object[] { button.Parent, MusicList[i] };
                 gestureRecognizer.Command = new Command((x) =>
                 {
                     var item = (x as object[])[1] as ItemModel;
@@ -209,9 +209,9 @@ namespace RelaxMeDude2.Views
                 // Dequeue first so a cancel tap sees it as running, not queued.
                 DownloadQueue.Remove(DownloadQueue[0]);
                 bar = (downloadItem[0] as StackLayout).Children[0] as ProgressBar;
-                Dbutton = (downloadItem[0] as StackLayout).Children[1] as ImageButton;
+                DownloadButton = (downloadItem[0] as StackLayout).Children[1] as ImageButton;
                 CurrentFile = downloadItem[1] as ItemModel;
-                Dbutton.Source = "cross.png";
+                DownloadButton.Source = "cross.png";
                 IsDownloadBusy = true;
                 Task.Factory.StartNew(() =>
                 {
@@ -269,8 +269,8 @@ namespace RelaxMeDude2.Views
                 bar.Progress = 0;
                 if (!IsDownloadCancel)
                 {
-                    Dbutton.Source = "slock.png";
-                    Dbutton.IsEnabled = !CurrentFile.IsItemPurchased;
+                    DownloadButton.Source = "slock.png";
+                    DownloadButton.IsEnabled = !CurrentFile.IsItemPurchased;
                     bar.IsVisible = false;
                     // Cindex is used as the position in MusicList, so list order must match
                     // Cindex.
@@ -279,11 +279,11 @@ namespace RelaxMeDude2.Views
                     // Uri is switched to the local file so playback uses the downloaded copy.
                     MusicList[CurrentFile.Cindex].Uri = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/" + CurrentFile.Title + ".mp3";
                     Application.Current.Properties["MY_STORY"] = JsonConvert.SerializeObject(MusicList);
-                    var t = Xamarin.Forms.Application.Current.SavePropertiesAsync();
+                    Xamarin.Forms.Application.Current.SavePropertiesAsync();
                 }
                 else
                 {
-                    Dbutton.Source = "download.png";
+                    DownloadButton.Source = "download.png";
                     IsDownloadCancel = false;
                 }
                 // Moves to the next queued item whether this one succeeded or not; an empty queue
