@@ -80,8 +80,10 @@ namespace RelaxMeDude.Tests
                 phone.Tab("1");
                 StoriesTests.Download(phone, 2);
                 var mixer = MixerTests.Open(phone);
+                MixerTests.Sound(mixer, 0).SendClicked();
                 MixerTests.Sound(mixer, 15).SendClicked();
                 BuyAndGoBack(phone);
+                Assert.True(phone.Run(() => MixerTests.Players(mixer).Count == 0));
                 Assert.Equal(28, Phone.All<Grid>(mixer).Count());
                 MixerTests.Sound(mixer, 15).SendClicked();
                 StandInDevice.Background();
