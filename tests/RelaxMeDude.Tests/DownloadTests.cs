@@ -1,6 +1,8 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using Host;
@@ -13,11 +15,11 @@ namespace RelaxMeDude.Tests
     public class DownloadTests : ICallBackService, IFileDownloader
     {
         readonly List<long> reports = new List<long>();
-        long received;
+        readonly ConcurrentBag<long> received = new ConcurrentBag<long>();
         AsyncCompletedEventArgs completed;
 
         public void OnProgressChanged(long p) => reports.Add(p);
-        public void File_DownloadProgress_Changed(DownloadProgressChangedEventArgs e) => received = e.BytesReceived;
+        public void File_DownloadProgress_Changed(DownloadProgressChangedEventArgs e) => received.Add(e.BytesReceived);
         public void File_Download_Completed(AsyncCompletedEventArgs e) => completed = e;
 
         [Fact]
@@ -43,7 +45,7 @@ namespace RelaxMeDude.Tests
                 Assert.True(SpinWait.SpinUntil(() => completed != null, 10000));
             }
             Assert.Null(completed.Error);
-            Assert.Equal(new FileInfo(source).Length, received);
+            Assert.True(SpinWait.SpinUntil(() => received.Contains(new FileInfo(source).Length), 10000));
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(target));
         }
     }

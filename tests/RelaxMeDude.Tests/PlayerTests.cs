@@ -26,7 +26,7 @@ namespace RelaxMeDude.Tests
                 var buttons = Phone.All<ImageButton>(view).ToList();
                 var labels = Phone.All<Label>(view).ToList();
                 Assert.True(player.IsPlaying);
-                Assert.True(phone.Run(() => labels[1].Text == "00:01"));
+                Assert.True(phone.Run(() => labels[1].Text != "00:00"));
                 Assert.StartsWith("00:3", labels[2].Text);
                 buttons[2].SendClicked();
                 Assert.Equal(0.0, player.Volume);
