@@ -159,6 +159,11 @@ namespace RelaxMeDude.Tests
 
         public void Dispose()
         {
+            // Work that the app queued on the pool, such as the subscription re-check that a page
+            // starts when it appears, runs while this device and app are still the current ones,
+            // so it cannot relock the next app's content or write into its store.
+            SpinWait.SpinUntil(() => ThreadPool.PendingWorkItemCount == 0, 10000);
+            Wait(100);
             host.Dispose();
             SynchronizationContext.SetSynchronizationContext(null);
             try
